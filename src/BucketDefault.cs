@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class BucketDefault : BucketBase
+{
+    private const string BUCKET_KEY = "BUCKET_DEFAULT";
+
+    public override string GetBucketKey()
+    {
+        return BUCKET_KEY;
+    }
+}

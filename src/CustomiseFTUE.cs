@@ -1,0 +1,24 @@
+using DG.Tweening;
+using UnityEngine;
+
+public class CustomiseFTUE : MonoBehaviour
+{
+    [SerializeField]
+    public Transform m_buttonHolder;
+    [SerializeField]
+    public Transform m_hand;
+
+    public void Init(GameObject buttonObject, GameObject m_ftueObject) 
+    {
+        // Copy button over to FTUE Object
+        RectTransform buttonRect = buttonObject.GetComponent<RectTransform>();
+        GameObject ftueButton = Instantiate(buttonObject, m_buttonHolder.transform, false);
+        RectTransform ftueButtonRect = ftueButton.GetComponent<RectTransform>();
+        ftueButtonRect.position = buttonRect.position;
+        Vector2 buttonSize = buttonRect.rect.size;
+        ftueButtonRect.sizeDelta = buttonSize;
+        CustomiseButton ftueCustomizeButton = ftueButton.GetComponent<CustomiseButton>();
+        ftueCustomizeButton.SetFTUEObject(m_ftueObject);
+        m_hand.position = buttonRect.position;
+    }
+}

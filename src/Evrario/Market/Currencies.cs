@@ -1,0 +1,7 @@
+namespace Evrario.Market
+{
+  public class Currencies
+  {
+    public const string CURRENCY_COINS = "coin";
+  }
+}
