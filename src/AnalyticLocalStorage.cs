@@ -60,8 +60,8 @@ public class AnalyticLocalStorage {
                 var json = File.ReadAllText(savePath);
                 var data = JSON.JsonDecode(json) as ArrayList;
 
-                EvrarioRequests.EvrarioAnalytics.AnalyticsOptions opts = new EvrarioRequests.EvrarioAnalytics.AnalyticsOptions(new ArrayList(data), false);
-                EvrarioRequests.EvrarioAnalytics.Send(opts, null, null);
+                KangaRequests.KangaAnalytics.AnalyticsOptions opts = new KangaRequests.KangaAnalytics.AnalyticsOptions(new ArrayList(data), false);
+                KangaRequests.KangaAnalytics.Send(opts, null, null);
                 File.Delete(savePath);
             }
         }

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System;
 using EvrarioObjects;
 using Core.Utils;
-using EvrarioRequests;
+using KangaRequests;
 using Evrario.Utils;
 
 namespace Evrario
@@ -50,7 +50,7 @@ namespace Evrario
         private void RequestCrossPromotion()
         {
             BaseOptions options = new BaseOptions();
-            EvrarioRequests.CrossPromotion.RequestCrossPromotion(options,
+            KangaRequests.CrossPromotion.RequestCrossPromotion(options,
                                             HandleRequestFail,
                                             HandleRequestSuccess,
                                             HandleRequestSuccess);

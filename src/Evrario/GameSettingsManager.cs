@@ -2,7 +2,7 @@ using UnityEngine;
 using System.Collections;
 using EvrarioObjects;
 using Core.Utils;
-using EvrarioRequests;
+using KangaRequests;
 using Evrario.Utils;
 
 namespace Evrario
@@ -132,7 +132,7 @@ namespace Evrario
             }
 
             m_requestSent = true;
-            EvrarioRequests.GameSettings.RequestGameSettings(options,
+            KangaRequests.GameSettings.RequestGameSettings(options,
                                             HandleGameSettingsRequestFail,
                                             HandleGameSettingsRequestSuccess,
                                             HandleGameSettingsCacheSuccess);

@@ -10,9 +10,9 @@ namespace KangaRequests
     {
         public class GDPROptions : BaseOptions
         {
-            private KangaObjects.GDPRConsentRecord.Element[] m_consentList;
+            private EvrarioObjects.GDPRConsentRecord.Element[] m_consentList;
 
-            public GDPROptions(KangaObjects.GDPRConsentRecord.Element[] consentList)
+            public GDPROptions(EvrarioObjects.GDPRConsentRecord.Element[] consentList)
             {
                 m_consentList = consentList;
             }

@@ -4,7 +4,7 @@
  * inventory, and can ask for certain object types back. SendPartialOnlineData queues the request
  * with cacheToDisk off.
  */
-using KangaObjects;
+using EvrarioObjects;
 using System.Collections;
 using System.Collections.Generic;
 

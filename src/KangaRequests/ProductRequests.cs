@@ -3,7 +3,7 @@
  * GetProducts queues a GET with disk caching on and the caller's cache search criteria attached as
  * hitCacheSearch.
  */
-using KangaObjects;
+using EvrarioObjects;
 using System.Collections;
 
 namespace KangaRequests

@@ -7,7 +7,7 @@
  * data. Account creation and Facebook sign-in carry their data in unAuthPayload instead.
  */
 using System.Collections;
-using KangaObjects;
+using EvrarioObjects;
 using UnityEngine;
 
 namespace KangaRequests

@@ -27,7 +27,7 @@ namespace KangaServer
 		{
 			// only return product objects
 			Evrario.CacheSearchCriteria searchCriteria = new Evrario.CacheSearchCriteria();
-			searchCriteria.type = typeof(KangaObjects.Product);
+			searchCriteria.type = typeof(EvrarioObjects.Product);
 			searchCriteria.includeInServerResponse = false;
 
 			// send request for products

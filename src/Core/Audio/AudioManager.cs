@@ -229,6 +229,16 @@ namespace Core.Audio
             }
         }
 
+        public class AudioCategory
+        {
+            public const int SFX = CHANNEL_SFX;
+        }
+
+        public void PlayOneShot(string clipName)
+        {
+            PlayOneShot(clipName, CHANNEL_ONESHOT);
+        }
+
         public void PlayOneShot(string clipName, int channel, float volume = 1)
         {
             if (m_audioClips != null)

@@ -8,7 +8,7 @@
  */
 using Core.Utils;
 using UnityEngine;
-using KangaObjects;
+using EvrarioObjects;
 using System.Collections.Generic;
 using Evrario.Utils;
 
@@ -29,8 +29,8 @@ namespace Evrario.Market
         protected override void Awake()
         {
             base.Awake();
-            KangaEvents.PlayerSwappedAccount += HandleSwappedAccount;
-            KangaEvents.NewPlayer += HandleNewPlayer;
+            EvrarioEvents.PlayerSwappedAccount += HandleSwappedAccount;
+            EvrarioEvents.NewPlayer += HandleNewPlayer;
         }
 
         /// <summary>
@@ -121,7 +121,7 @@ namespace Evrario.Market
         {
             m_responseObjectHandler = responseObjectHandler;
 
-            KangaEvents.SendBankFetchedEvent();
+            EvrarioEvents.SendBankFetchedEvent();
         }
 
         public void GetBankFail()

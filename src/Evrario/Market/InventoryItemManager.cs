@@ -2,7 +2,7 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 using EvrarioObjects;
-using EvrarioServer;
+using KangaServer;
 using Evrario.Utils;
 using Core.Utils;
 using Core.Analytics;

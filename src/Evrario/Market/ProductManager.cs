@@ -5,7 +5,7 @@ using Core.Market;
 using Core.Utils;
 using Evrario.Utils;
 using EvrarioObjects;
-using EvrarioServer;
+using KangaServer;
 using UnityEngine;
 using UnityEngine.Purchasing;
 using Product = EvrarioObjects.Product;

@@ -1,7 +1,7 @@
 using System;
 using System.Collections;
 using Core.Utils;
-using EvrarioRequests;
+using KangaRequests;
 using EvrarioObjects;
 
 namespace Evrario.Utils
@@ -31,7 +31,7 @@ namespace Evrario.Utils
 
         public override void LoadFromServer(Action finishLoadCallback = null)
         {
-            GameSettings settings = MonoSingleton<GameSettingsManager>.Instance.GetGameSettings();
+            EvrarioObjects.GameSettings settings = MonoSingleton<GameSettingsManager>.Instance.GetGameSettings();
             if (settings != null && settings.saveDataManagerSettings.sendDataToServer)
             {
                 base.LoadFromServer(finishLoadCallback);
@@ -41,7 +41,7 @@ namespace Evrario.Utils
                 }
 
                 // Clear legacy data
-                EvrarioRequests.GameStorage.LoadLegacyPlayerGameStorage(new BaseOptions(),
+                KangaRequests.GameStorage.LoadLegacyPlayerGameStorage(new BaseOptions(),
                     (Hashtable error) =>
                     {
                         FailLegacyCallback(error);
@@ -86,8 +86,8 @@ namespace Evrario.Utils
         private void LoadBucket(BucketBase bucket)
         {
             bucket.SetRecievedServerDataFlag(false);
-            EvrarioRequests.GameStorage.StorageLoadOptions storageLoadOptions = new EvrarioRequests.GameStorage.StorageLoadOptions(bucket.GetBucketKey());
-            EvrarioRequests.GameStorage.LoadPlayerGameStorage(storageLoadOptions,
+            KangaRequests.GameStorage.StorageLoadOptions storageLoadOptions = new KangaRequests.GameStorage.StorageLoadOptions(bucket.GetBucketKey());
+            KangaRequests.GameStorage.LoadPlayerGameStorage(storageLoadOptions,
                 (Hashtable error) =>
                 {
                     FailBucketCallback(error, bucket);
@@ -142,21 +142,21 @@ namespace Evrario.Utils
 
         private void ClearLegacyServerData()
         {
-            EvrarioRequests.GameStorage.ClearLegacyPlayerGameStorage(null, null);
+            KangaRequests.GameStorage.ClearLegacyPlayerGameStorage(null, null);
         }
 
         protected override void SaveToServer()
         {
             base.SaveToServer();
-            GameSettings settings = MonoSingleton<GameSettingsManager>.Instance.GetGameSettings();
+            EvrarioObjects.GameSettings settings = MonoSingleton<GameSettingsManager>.Instance.GetGameSettings();
             if (settings != null && settings.saveDataManagerSettings.sendDataToServer)
             {
                 foreach (BucketBase bucket in m_buckets)
                 {
                     if (bucket.ShouldSaveToCloud())
                     {
-                        EvrarioRequests.GameStorage.StorageSaveOptions storageSaveOptions = new EvrarioRequests.GameStorage.StorageSaveOptions(bucket.GetCompressedData(), bucket.GetBucketKey());
-                        EvrarioRequests.GameStorage.SavePlayerGameStorage(storageSaveOptions, null, null);
+                        KangaRequests.GameStorage.StorageSaveOptions storageSaveOptions = new KangaRequests.GameStorage.StorageSaveOptions(bucket.GetCompressedData(), bucket.GetBucketKey());
+                        KangaRequests.GameStorage.SavePlayerGameStorage(storageSaveOptions, null, null);
                     }
                 }
             }

@@ -1,0 +1,17 @@
+using System;
+
+namespace Core.Utils
+{
+    public static class Date
+    {
+        public static long GetEpochTimeMills()
+        {
+            return DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
+        }
+
+        public static long GetEpochTimeSeconds()
+        {
+            return DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+        }
+    }
+}

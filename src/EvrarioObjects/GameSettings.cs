@@ -1,0 +1,42 @@
+/*
+ * The game's settings as the server sends them (helper object "settings" of games-settings). A fresh
+ * object holds the defaults the game runs on until the server has answered.
+ */
+namespace EvrarioObjects
+{
+    [System.Serializable]
+    public class GameSettings
+    {
+        [System.Serializable]
+        public class SaveDataManagerSettings
+        {
+            public bool sendDataToServer = true;
+        }
+
+        [System.Serializable]
+        public class CrossPromotionSettings
+        {
+            // Both in milliseconds.
+            public long maxAdDownloadTime = 5000;
+            public long videoCacheExpireTime = 3L * 24 * 60 * 60 * 1000;
+        }
+
+        [System.Serializable]
+        public class XPSystemSettings
+        {
+            public float xpBarValueToGivePerFrame = 1f;
+            public float xpBarMaxWaitTime = 2f;
+            public bool watchVideoToEquip = false;
+            public int delayLaterButtonForXLevels = 2;
+            public bool twoStageUnlockReroll = false;
+            public int forceFTUEAfterXLevels = 2;
+            public int xpDoubleButtonShowPercentage = 50;
+            // The XP each level needs, in level order; the last level is the cap.
+            public int[] levels = new int[] { 100, 150, 200, 250, 300, 350, 400, 450, 500, 600 };
+        }
+
+        public SaveDataManagerSettings saveDataManagerSettings = new SaveDataManagerSettings();
+        public CrossPromotionSettings crossPromotionSettings = new CrossPromotionSettings();
+        public XPSystemSettings xpSystemSettings = new XPSystemSettings();
+    }
+}

@@ -1,0 +1,8 @@
+namespace UI
+{
+    public enum ScreenID
+    {
+        START_SCREEN,
+        GAMEPLAY_SCREEN
+    }
+}
