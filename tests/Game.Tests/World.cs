@@ -1,0 +1,150 @@
+using System;
+using System.IO;
+using System.Reflection;
+using System.Threading;
+using UnityEngine;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// One device and one game server for a test: the server stand-in in-process on a free port, a fresh
+    /// device folder, and the host's scene built on the engine stand-in. Start/Restart play a launch of the app.
+    /// </summary>
+    public sealed class World : IDisposable
+    {
+        public GameServer.Server Server;
+        public readonly string Folder;
+        private readonly int m_port;
+
+        public World(bool serverUp = true)
+        {
+            Folder = Path.Combine(Path.GetTempPath(), "plank-test-" + Guid.NewGuid().ToString("N"));
+            m_port = GameServer.Server.FindFreePort();
+            Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", Folder);
+            Environment.SetEnvironmentVariable("GAME_SERVER_URL", "http://127.0.0.1:" + m_port + "/");
+            if (serverUp)
+            {
+                StartServer();
+            }
+        }
+
+        public void StartServer()
+        {
+            if (Server == null)
+            {
+                Server = new GameServer.Server();
+            }
+            Server.Start(m_port);
+        }
+
+        public void StopServer()
+        {
+            Server.Stop();
+        }
+
+        /// <summary>Launches the app: a clean engine and statics, then the host's scene.</summary>
+        public World Start(int frames = 90)
+        {
+            Shutdown();
+            Host.Scene.Build();
+            RunFrames(frames);
+            return this;
+        }
+
+        /// <summary>Quits the app and launches it again on the same device folder.</summary>
+        public World Restart(int frames = 90)
+        {
+            Engine.SendMessageToAll("OnApplicationQuit");
+            RunFrames(10);
+            return Start(frames);
+        }
+
+        public void RunFrames(int n)
+        {
+            for (int i = 0; i < n; i++)
+            {
+                Engine.Step();
+                Thread.Sleep(2);
+            }
+        }
+
+        /// <summary>Steps frames until the condition holds; false when it never does.</summary>
+        public bool RunUntil(Func<bool> condition, int maxFrames = 600)
+        {
+            for (int i = 0; i < maxFrames; i++)
+            {
+                if (condition())
+                {
+                    return true;
+                }
+                Engine.Step();
+                Thread.Sleep(2);
+            }
+            return condition();
+        }
+
+        public static T Find<T>() where T : Component
+        {
+            foreach (T component in Engine.FindAll<T>())
+            {
+                return component;
+            }
+            return null;
+        }
+
+        private static void Shutdown()
+        {
+            Engine.Reset();
+            IronSource.ResetForTests();
+            UnityEngine.Purchasing.UnityPurchasing.TestPaymentsSucceed = false;
+            ResetStatics();
+        }
+
+        /// <summary>
+        /// A new process starts with fresh statics: drop the game's static event subscribers, counters and
+        /// lazily made instances that the destroyed objects left behind.
+        /// </summary>
+        private static void ResetStatics()
+        {
+            foreach (Type type in typeof(GameStart).Assembly.GetTypes())
+            {
+                if (type.ContainsGenericParameters)
+                {
+                    continue;
+                }
+                foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+                {
+                    if (field.IsLiteral || field.IsInitOnly)
+                    {
+                        continue;
+                    }
+                    Type ft = field.FieldType;
+                    if (typeof(Delegate).IsAssignableFrom(ft) || (ft.IsClass && ft.Assembly == type.Assembly))
+                    {
+                        field.SetValue(null, null);
+                    }
+                    else if (ft == typeof(int) || ft == typeof(bool) || ft == typeof(long))
+                    {
+                        field.SetValue(null, Activator.CreateInstance(ft));
+                    }
+                }
+            }
+        }
+
+        public void Dispose()
+        {
+            Shutdown();
+            if (Server != null)
+            {
+                Server.Stop();
+            }
+            try
+            {
+                Directory.Delete(Folder, true);
+            }
+            catch (IOException)
+            {
+            }
+        }
+    }
+}
