@@ -28,12 +28,6 @@ public class Gameplay : MonoSingleton<Gameplay>
     public const int FTUE2_CROSSINGS = 2;
     public const string FOLLOWER_PREFAB = "Prefabs/FollowController";
 
-    private const int INSTRUCTION_HOLD = FTUE2.HOLD_INSTRUCTION;
-    private const int INSTRUCTION_RELEASE = FTUE2.RELEASE_INSTRUCTION;
-    private const int INSTRUCTION_KEEP_HOLDING = FTUE2.KEEP_HOLDING_INSTRUCTION;
-    private const int INSTRUCTION_HOLD2 = FTUE2.HOLD2_INSTRUCTION;
-    private const int INSTRUCTION_NONE = FTUE2.NULL_INSTRUCTION;
-
     private enum State
     {
         WAITING,
@@ -77,12 +71,6 @@ public class Gameplay : MonoSingleton<Gameplay>
     protected override void Start()
     {
         base.Start();
-
-        if (m_playerPawn == null)
-        {
-            m_playerPawn = FindObjectOfType<PlayerPawn>();
-        }
-
         StartRound();
     }
 
@@ -148,7 +136,7 @@ public class Gameplay : MonoSingleton<Gameplay>
 
     private void ShowWaitingInstruction()
     {
-        ShowInstruction(m_numPlatforms == 0 ? INSTRUCTION_HOLD : INSTRUCTION_HOLD2);
+        ShowInstruction(m_numPlatforms == 0 ? FTUE2.HOLD_INSTRUCTION : FTUE2.HOLD2_INSTRUCTION);
     }
     #endregion
 
@@ -158,6 +146,7 @@ public class Gameplay : MonoSingleton<Gameplay>
         m_platforms.Clear();
         m_currentPlatform = 0;
         m_numPlatforms = 0;
+        MonoSingleton<ScoreManager>.Instance.ResetScore();
         m_hasFailed = false;
         m_wasTooLong = false;
         m_state = State.WAITING;
@@ -187,25 +176,14 @@ public class Gameplay : MonoSingleton<Gameplay>
 
     private void AddCagedAnimal(Transform platform)
     {
-        GameObject prefab = Resources.Load(FOLLOWER_PREFAB) as GameObject;
-        if (prefab == null)
-        {
-            return;
-        }
-
         EvrarioObjects.InventoryItem item = MonoSingleton<XPManager>.Instance.CalculateItemToUnlock();
         if (item == null)
         {
             return;
         }
 
-        PlayerModelAccessor accessor = MonoSingleton<InventoryItemThemeManager>.Instance.GetItemInformation(item) as PlayerModelAccessor;
-        if (accessor == null)
-        {
-            return;
-        }
-
-        FollowController animal = Instantiate<GameObject>(prefab, platform, false).GetComponent<FollowController>();
+        PlayerModelAccessor accessor = (PlayerModelAccessor)MonoSingleton<InventoryItemThemeManager>.Instance.GetItemInformation(item);
+        FollowController animal = Instantiate<GameObject>(Resources.Load(FOLLOWER_PREFAB) as GameObject, platform, false).GetComponent<FollowController>();
         animal.Config(m_playerPawn, accessor, FOLLOW_DISTANCE, true);
     }
 
@@ -226,7 +204,7 @@ public class Gameplay : MonoSingleton<Gameplay>
                 m_plank = new GameObject("Plank").transform;
                 m_plank.SetParent(m_world);
                 m_plank.position = m_platforms[m_currentPlatform].position + Vector3.forward * PLATFORM_WIDTH * 0.5f;
-                ShowInstruction(INSTRUCTION_KEEP_HOLDING);
+                ShowInstruction(FTUE2.KEEP_HOLDING_INSTRUCTION);
             }
         }
         else if (m_state == State.GROWING)
@@ -247,7 +225,7 @@ public class Gameplay : MonoSingleton<Gameplay>
 
             if (wasShort && m_plankLength >= PLATFORM_GAP)
             {
-                ShowInstruction(INSTRUCTION_RELEASE);
+                ShowInstruction(FTUE2.RELEASE_INSTRUCTION);
             }
         }
         else if (m_state == State.CROSSING)
@@ -284,9 +262,10 @@ public class Gameplay : MonoSingleton<Gameplay>
             m_walkTarget = m_platforms[m_currentPlatform + 1].position;
         }
 
+        MonoSingleton<TrailController>.Instance.StoreState();
         m_state = State.CROSSING;
         m_playerPawn.Walk();
-        ShowInstruction(INSTRUCTION_NONE);
+        ShowInstruction(FTUE2.NULL_INSTRUCTION);
     }
 
     private void Walk()
@@ -381,17 +360,11 @@ public class Gameplay : MonoSingleton<Gameplay>
     private void HandleReset()
     {
         Destroy(m_world.gameObject);
-        MonoSingleton<ScoreManager>.Instance.ResetScore();
         StartRound();
     }
 
     private void HandleContinue()
     {
-        if (m_state != State.FALLING && m_state != State.OVER)
-        {
-            return;
-        }
-
         Destroy(m_plank.gameObject);
         m_hasFailed = false;
         m_wasTooLong = false;

@@ -4,7 +4,8 @@ using Core.Utils;
 /// <summary>
 /// The trail of rescued animals behind the pawn. A caged animal waits until it is unlocked, then
 /// follows the last member of the trail (the pawn when the trail is empty); FakeWasFirst puts it
-/// straight behind the pawn instead.
+/// straight behind the pawn instead. The trail's state is stored before each plank and reverted
+/// when the round continues after a fail.
 /// </summary>
 public class TrailController : MonoSingleton<TrailController>
 {
@@ -15,6 +16,7 @@ public class TrailController : MonoSingleton<TrailController>
     {
         GameEvents.AnimalUnlocked += HandleAnimalUnlocked;
         GameEvents.Reset += HandleReset;
+        GameEvents.Continue += HandleContinue;
     }
 
     protected override void OnDestroy()
@@ -22,6 +24,7 @@ public class TrailController : MonoSingleton<TrailController>
         base.OnDestroy();
         GameEvents.AnimalUnlocked -= HandleAnimalUnlocked;
         GameEvents.Reset -= HandleReset;
+        GameEvents.Continue -= HandleContinue;
     }
 
     public void CreateCaged(FollowController animal)
@@ -36,9 +39,17 @@ public class TrailController : MonoSingleton<TrailController>
 
         if (m_trail.Count > 0)
         {
-            m_trail[0].SetTarget(animal);
+            m_trail[0].SetPreviousTarget(animal);
         }
         m_trail.Insert(0, animal);
+    }
+
+    public void StoreState()
+    {
+        foreach (FollowController animal in m_trail)
+        {
+            animal.StoreState();
+        }
     }
 
     private void HandleAnimalUnlocked(FollowController animal)
@@ -59,6 +70,14 @@ public class TrailController : MonoSingleton<TrailController>
             animal.SetTarget(MonoSingleton<Gameplay>.Instance.GetPlayerPawn());
         }
         m_trail.Add(animal);
+    }
+
+    private void HandleContinue()
+    {
+        foreach (FollowController animal in m_trail)
+        {
+            animal.Revert();
+        }
     }
 
     private void HandleReset()

@@ -4,7 +4,6 @@
 // The device folder (UNITY_PERSISTENT_DATA_PATH) and the server address (GAME_SERVER_URL) are read by the engine
 // stand-in and the game's client themselves. What the game logs goes to standard output as it happens.
 using System;
-using System.Collections;
 using System.Diagnostics;
 using System.Reflection;
 using Core.Events;
@@ -207,7 +206,7 @@ namespace Host
             Engine.SendMessageToAll("OnApplicationQuit");
             double until = s_clock.Elapsed.TotalSeconds + QUIT_WAIT_SECONDS;
             int frames = 0;
-            while (frames < QUIT_MIN_FRAMES || (PendingRequests() > 0 && s_clock.Elapsed.TotalSeconds < until))
+            while (frames < QUIT_MIN_FRAMES || (HasPendingRequests() && s_clock.Elapsed.TotalSeconds < until))
             {
                 RunFrames(1);
                 frames++;
@@ -215,21 +214,10 @@ namespace Host
             Say("quit");
         }
 
-        // The client's requests still waiting for an answer (those held for a player that does not exist are not).
-        private static int PendingRequests()
+        // The client has requests still waiting for an answer (those held for a player that does not exist are not).
+        private static bool HasPendingRequests()
         {
-            if (!Core.Utils.MonoSingleton<Evrario.Server>.HasInstance)
-            {
-                return 0;
-            }
-            Evrario.Server server = Core.Utils.MonoSingleton<Evrario.Server>.Instance;
-            FieldInfo live = typeof(Evrario.Server).GetField("m_live", BindingFlags.Instance | BindingFlags.NonPublic);
-            FieldInfo held = typeof(Evrario.Server).GetField("m_held", BindingFlags.Instance | BindingFlags.NonPublic);
-            if (live == null || held == null)
-            {
-                return 0;
-            }
-            return ((ICollection)live.GetValue(server)).Count - ((ICollection)held.GetValue(server)).Count;
+            return Core.Utils.MonoSingleton<Evrario.Server>.HasInstance && Core.Utils.MonoSingleton<Evrario.Server>.Instance.HasPendingRequests();
         }
 
         private static T Live<T>(Type type) where T : Component

@@ -56,9 +56,9 @@ namespace Evrario {
     #region Init
 
     public void Init() {
+      CheckExpiracy();
       m_index = SaveDataManager.GetInt("CrossPromotionLocIndex", m_name);
       CheckIndexInLimits();
-      CheckExpiracy();
       m_currentAd = m_ads[m_index];
 
       m_cache.CacheVideo(m_currentAd.videoUrl);
@@ -126,7 +126,7 @@ namespace Evrario {
     //the ad that should be current might not be best anymore, nws/ws could have received news about it.
     public void CheckExpiracy() {
       string hash = SaveDataManager.GetString("CrossPromotionLocHash", m_name);
-      string jsonAds = JsonUtility.ToJson(m_ads);
+      string jsonAds = string.Join(",", m_ads.ConvertAll(ad => JsonUtility.ToJson(ad)).ToArray());
       string hashAds = StringExtensions.CalculateMD5Hash(jsonAds);
       if (hash != hashAds || (m_locationInfo.dailyReset && IsNewDay())) {
         SaveDataManager.SetString("CrossPromotionLocHash", m_name, hashAds);

@@ -137,6 +137,19 @@ namespace Evrario
             return false;
         }
 
+        // true while a request waits for its answer (those held for a player are not counted).
+        public bool HasPendingRequests()
+        {
+            foreach (PendingRequest pending in m_live)
+            {
+                if (!m_held.Contains(pending))
+                {
+                    return true;
+                }
+            }
+            return false;
+        }
+
         public void SetAuthPlayer(string playerId)
         {
             AuthDetails.authPlayerId = playerId;

@@ -31,8 +31,9 @@ namespace EvrarioObjects
             public bool twoStageUnlockReroll = false;
             public int forceFTUEAfterXLevels = 2;
             public int xpDoubleButtonShowPercentage = 50;
-            // The XP each level needs, in level order; the last level is the cap.
-            public int[] levels = new int[] { 100, 150, 200, 250, 300, 350, 400, 450, 500, 600 };
+            // The XP each level needs, in level order; the last level is the cap. The same as the server's
+            // (the XP bar takes the first level's need as it wakes, before the server has answered).
+            public int[] levels = new int[] { 50, 100, 150, 200, 300 };
         }
 
         public SaveDataManagerSettings saveDataManagerSettings = new SaveDataManagerSettings();

@@ -238,7 +238,7 @@ namespace Quests
                 {
                     quest.Complete();
 
-                    m_activeQuests.Remove(quest);
+                    m_queuedQuests.Remove(quest);
                     m_completedQuests.Add(quest);
                 }
             }

@@ -230,7 +230,7 @@ namespace GameServer
             response.ContentLength64 = reply.bytes.Length;
             response.OutputStream.Write(reply.bytes, 0, reply.bytes.Length);
             response.OutputStream.Close();
-            Console.WriteLine(record.method + " " + path + " " + reply.status);
+            Console.WriteLine(record.method + " " + path + " " + reply.status + (reply.note == null ? string.Empty : " " + reply.note));
         }
 
         /// <summary>The path is endpoint[/uriObject][/action].</summary>
@@ -335,7 +335,9 @@ namespace GameServer
                     player.clientABGroups[pair.Key] = NodeToString(pair.Value);
                 }
             }
-            return OneHit(PlayerJson(player), null);
+            Reply reply = OneHit(PlayerJson(player), null);
+            reply.note = "client_ab_groups " + (groups == null ? "none" : groups.ToJsonString());
+            return reply;
         }
 
         /// <summary>The players named by player_ids, or else the one in the path.</summary>
@@ -746,6 +748,8 @@ namespace GameServer
         public int status;
         public string contentType;
         public byte[] bytes;
+        // printed after the request's line
+        public string note;
 
         public static Reply Json(int status, JsonNode node)
         {

@@ -1,0 +1,226 @@
+using Core.Audio;
+using Core.Events;
+using Core.Logging;
+using Core.Utils;
+using UI;
+using UI.Popups;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class PresentationTests
+    {
+        private static readonly Color WHITE = new Color(1f, 1f, 1f);
+        private static readonly Color RED = new Color(1f, 0f, 0f);
+
+        [Fact]
+        public void ButtonsPlayOnOneShotChannelsAndAudioChoicesSurviveARestart()
+        {
+            using (World world = new World())
+            {
+                world.Start();
+                World.Find<NoAdsButton>().OnNoAdsPressed();
+                Assert.Equal(AudioClips.BUTTON_POSITIVE, OneShotSource(3).clip.name);
+                Assert.True(OneShotSource(3).isPlaying);
+
+                AudioManager audio = World.Find<AudioManager>();
+                audio.SetSFXEnable(false, true);
+                Assert.Equal("Music", Snapshot());
+                audio.SetSFXEnable(true, true);
+                audio.SetMusicEnable(false, true);
+                Assert.Equal("SFX", Snapshot());
+                audio.SetAudioEnable(false, true);
+                Assert.Equal("None", Snapshot());
+                world.Restart();
+                audio = World.Find<AudioManager>();
+                Assert.Equal("None", Snapshot());
+                audio.SetAudioEnable(true);
+                Assert.Equal("SFX", Snapshot());
+
+                world.RunFrames(40);
+                audio.PlayOneShot("NO_SUCH_CLIP");
+                Assert.False(OneShotSource(3).isPlaying || OneShotSource(4).isPlaying);
+            }
+        }
+
+        [Fact]
+        public void ThemesLerpTheirMaterialsAndANewerThemeStopsAnOlderOne()
+        {
+            using (World world = new World())
+            {
+                world.Start();
+                Material material = new Material();
+                Texture texture = new Texture2D(1, 1);
+                Theme day = MakeTheme(material, WHITE, texture);
+                float heard = -1f;
+                ThemeListener listener = new GameObject("Listener").AddComponent<ThemeListener>();
+                ThemeListener.ThemeFloatChangeEvent changed = new ThemeListener.ThemeFloatChangeEvent();
+                changed.AddListener(delegate(float value) { heard = value; });
+                Host.Scene.Set(listener, "m_type", ThemeProperty.Type.FLOAT);
+                Host.Scene.Set(listener, "m_property", day.instructions[1].targets[0]);
+                Host.Scene.Set(listener, "m_onPropertyFloatChange", changed);
+
+                ThemeManager themes = MonoSingleton<ThemeManager>.Instance;
+                themes.StartCoroutine(themes.GoToTheme(day, 1f));
+                world.RunFrames(14);
+                Assert.Equal(0.5f, material.GetColor("_Color").r, 2);
+                Assert.Equal(0.5f, material.GetFloat("_Glow"), 2);
+                Assert.Equal(1f, material.GetVector("_Offset").x, 2);
+                Assert.Same(texture, material.GetTexture("_MainTex"));
+
+                // the day theme would end on white
+                Theme red = MakeTheme(material, RED, null);
+                themes.StartCoroutine(themes.GoToTheme(red, 0f));
+                world.RunFrames(30);
+                Assert.Equal(RED, material.GetColor("_Color"));
+                Assert.Equal(new Vector4(2f, 0f, 0f, 0f), material.GetVector("_Offset"));
+                Assert.Equal(material.GetFloat("_Glow"), heard);
+            }
+        }
+
+        [Fact]
+        public void PopupsOpenCountAndCloseAndScreensGoBack()
+        {
+            using (World world = new World())
+            {
+                // no special offer popup at the start
+                world.Server.Catalogue.specialOffers.Clear();
+                world.Start();
+                Application.internetReachability = NetworkReachability.NotReachable;
+                World.Find<NoAdsButton>().OnNoAdsPressed();
+                Assert.NotNull(World.Find<PopupNoConnection>());
+                Assert.Equal(1, PopupBase.NumPopupsActive());
+                GeneralEvents.SendSystemBackPressedEvent();
+                Assert.Equal(0, PopupBase.NumPopupsActive());
+                world.RunFrames(20);
+                Assert.Null(World.Find<PopupNoConnection>());
+
+                int result = -1;
+                PopupBase.ShowPopup<PopupNoConnection>(PopupNoConnection.PREFAB_NAME, delegate(int r) { result = r; }).OnClosePressed();
+                Assert.Equal(0, result);
+                Assert.Equal(0, PopupBase.NumPopupsActive());
+
+                int screens = Screens();
+                ScreenID current = MonoSingleton<MenuObserver>.Instance.GetCurrentScreen();
+                World.Find<CustomiseButton>().OnCustomisePressed();
+                Assert.Equal(screens + 1, Screens());
+                GeneralEvents.SendSystemBackPressedEvent();
+                world.RunFrames(20);
+                Assert.Equal(screens, Screens());
+                Assert.Equal(current, MonoSingleton<MenuObserver>.Instance.GetCurrentScreen());
+
+                GodMessagePopup message = PopupBase.ShowPopup<GodMessagePopup>(GodMessagePopup.PREFAB_NAME);
+                message.Init("Maintenance", "Back soon");
+                Assert.Equal("Maintenance", ((Text)Host.Scene.Get(message, "m_title")).text);
+                Assert.Equal("Back soon", ((Text)Host.Scene.Get(message, "m_body")).text);
+            }
+        }
+
+        [Fact]
+        public void CaptureGivesATextureOfTheSizeAndScrollViewReportsDragEnd()
+        {
+            using (World world = new World())
+            {
+                world.Start();
+                Utils.RenderCameraWorld capture = MonoSingleton<Utils.RenderCameraWorld>.Instance;
+                capture.StartCoroutine(capture.SetupCapture(256, 128));
+                world.RunFrames(1);
+                Texture2D texture = capture.RetrieveTexture();
+                Assert.Equal(256, texture.width);
+                Assert.Equal(128, texture.height);
+
+                bool ended = false;
+                ShareMomentScrollView view = new GameObject("ShareMoment").AddComponent<ShareMomentScrollView>();
+                view.Init(delegate { ended = true; });
+                view.OnBeginDrag(new PointerEventData());
+                Assert.False(ended);
+                view.OnEndDrag(new PointerEventData());
+                Assert.True(ended);
+            }
+        }
+
+        [Fact]
+        public void ClipLookupsOneShotRotationAndConditionalThemes()
+        {
+            using (World world = new World())
+            {
+                world.Start();
+                AudioClipGroup clips = World.Find<AudioManager>().GetAudioClips();
+                Assert.Equal("MENU_SELECT", clips.GetClipFromName("MENU_SELECT").name);
+                Assert.Null(clips.GetClipFromName("NO_SUCH_CLIP").audioClip);
+                Assert.Same(clips.audioClips[2], clips.GetClipAtIndex(2));
+                Assert.Same(clips.audioClips[0], clips.GetClipAtIndex(clips.audioClips.Count));
+                Assert.Same(clips.audioClips[0], clips.GetClipAtIndex(-1));
+
+                string[] names = new string[] { "MENU_SELECT", "BUTTON_BACK", "GIFT_BOX_OPEN" };
+                int[] channels = new int[] { 3, 4, 3 };
+                for (int i = 0; i < names.Length; i++)
+                {
+                    World.Find<AudioManager>().PlayOneShot(names[i]);
+                    Assert.Equal(names[i], OneShotSource(channels[i]).clip.name);
+                }
+
+                Material material = new Material();
+                float value = 0.5f;
+                int asked = 0;
+                Theme theme = MakeTheme(material, WHITE, null);
+                ThemeManager themes = MonoSingleton<ThemeManager>.Instance;
+                themes.StartCoroutine(theme.ApplyConditional(delegate { asked++; return value; }));
+                Assert.Equal(0.5f, material.GetFloat("_Glow"));
+                value = 1f;
+                world.RunFrames(1);
+                Assert.Equal(1f, material.GetFloat("_Glow"));
+                int askedAtOne = asked;
+                world.RunFrames(3);
+                Assert.Equal(askedAtOne, asked);
+            }
+        }
+
+        private static string Snapshot()
+        {
+            return World.Find<AudioManager>().GetAudioMixer().CurrentSnapshot.name;
+        }
+
+        private static AudioSource OneShotSource(int channel)
+        {
+            return World.Find<AudioManager>().GetAudioSourceForChannel(channel);
+        }
+
+        private static int Screens()
+        {
+            return System.Linq.Enumerable.Count(Engine.FindAll<UI.Screen>());
+        }
+
+        // A theme turning the material's colour, glow, offset and texture to its own.
+        private static Theme MakeTheme(Material material, Color color, Texture texture)
+        {
+            Theme theme = ScriptableObject.CreateInstance<Theme>();
+            theme.instructions.Add(Instruction(ThemeProperty.Type.COLOR, "_Color", material));
+            theme.instructions.Add(Instruction(ThemeProperty.Type.FLOAT, "_Glow", material));
+            theme.instructions.Add(Instruction(ThemeProperty.Type.VECTOR, "_Offset", material));
+            theme.instructions.Add(Instruction(ThemeProperty.Type.TEXTURE, "_MainTex", material));
+            foreach (ThemeInstruction instruction in theme.instructions)
+            {
+                instruction.color = color;
+                instruction.floatValue = color.r;
+                instruction.vector = new Vector4(2f * color.r, 0f, 0f, 0f);
+                instruction.texture = texture;
+            }
+            return theme;
+        }
+
+        private static ThemeInstruction Instruction(ThemeProperty.Type type, string name, Material material)
+        {
+            ThemeInstruction instruction = new ThemeInstruction();
+            instruction.type = type;
+            ThemeProperty property = new ThemeProperty();
+            property.name = name;
+            property.material = material;
+            instruction.targets.Add(property);
+            return instruction;
+        }
+    }
+}
