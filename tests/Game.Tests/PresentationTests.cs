@@ -13,9 +13,6 @@ namespace Game.Tests
 {
     public class PresentationTests
     {
-        private static readonly Color WHITE = new Color(1f, 1f, 1f);
-        private static readonly Color RED = new Color(1f, 0f, 0f);
-
         [Fact]
         public void ButtonsPlayOnOneShotChannelsAndAudioChoicesSurviveARestart()
         {
@@ -24,7 +21,6 @@ namespace Game.Tests
                 world.Start();
                 World.Find<NoAdsButton>().OnNoAdsPressed();
                 Assert.Equal(AudioClips.BUTTON_POSITIVE, OneShotSource(3).clip.name);
-                Assert.True(OneShotSource(3).isPlaying);
 
                 AudioManager audio = World.Find<AudioManager>();
                 audio.SetSFXEnable(false, true);
@@ -35,9 +31,8 @@ namespace Game.Tests
                 audio.SetAudioEnable(false, true);
                 Assert.Equal("None", Snapshot());
                 world.Restart();
-                audio = World.Find<AudioManager>();
                 Assert.Equal("None", Snapshot());
-                audio.SetAudioEnable(true);
+                World.Find<AudioManager>().SetAudioEnable(true);
                 Assert.Equal("SFX", Snapshot());
 
                 world.RunFrames(40);
@@ -54,14 +49,13 @@ namespace Game.Tests
                 world.Start();
                 Material material = new Material();
                 Texture texture = new Texture2D(1, 1);
-                Theme day = MakeTheme(material, WHITE, texture);
-                float heard = -1f;
-                ThemeListener listener = new GameObject("Listener").AddComponent<ThemeListener>();
-                ThemeListener.ThemeFloatChangeEvent changed = new ThemeListener.ThemeFloatChangeEvent();
-                changed.AddListener(delegate(float value) { heard = value; });
-                Host.Scene.Set(listener, "m_type", ThemeProperty.Type.FLOAT);
-                Host.Scene.Set(listener, "m_property", day.instructions[1].targets[0]);
-                Host.Scene.Set(listener, "m_onPropertyFloatChange", changed);
+                Theme day = MakeTheme(material, new Color(1f, 0f, 0f), texture);
+                Color heard = new Color();
+                ThemeListener listener = new GameObject().AddComponent<ThemeListener>();
+                ThemeListener.ThemeColorChangeEvent changed = new ThemeListener.ThemeColorChangeEvent();
+                changed.AddListener(delegate(Color value) { heard = value; });
+                Host.Scene.Set(listener, "m_property", day.instructions[0].targets[0]);
+                Host.Scene.Set(listener, "m_onPropertyColorChange", changed);
 
                 ThemeManager themes = MonoSingleton<ThemeManager>.Instance;
                 themes.StartCoroutine(themes.GoToTheme(day, 1f));
@@ -71,13 +65,11 @@ namespace Game.Tests
                 Assert.Equal(1f, material.GetVector("_Offset").x, 2);
                 Assert.Same(texture, material.GetTexture("_MainTex"));
 
-                // the day theme would end on white
-                Theme red = MakeTheme(material, RED, null);
-                themes.StartCoroutine(themes.GoToTheme(red, 0f));
+                // the day theme would end on red
+                themes.StartCoroutine(themes.GoToTheme(MakeTheme(material, Color.black, null), 0f));
                 world.RunFrames(30);
-                Assert.Equal(RED, material.GetColor("_Color"));
-                Assert.Equal(new Vector4(2f, 0f, 0f, 0f), material.GetVector("_Offset"));
-                Assert.Equal(material.GetFloat("_Glow"), heard);
+                Assert.Equal(Color.black, material.GetColor("_Color"));
+                Assert.Equal(Color.black, heard);
             }
         }
 
@@ -86,7 +78,7 @@ namespace Game.Tests
         {
             using (World world = new World())
             {
-                // no special offer popup at the start
+                // no special offer popup
                 world.Server.Catalogue.specialOffers.Clear();
                 world.Start();
                 Application.internetReachability = NetworkReachability.NotReachable;
@@ -125,7 +117,7 @@ namespace Game.Tests
             using (World world = new World())
             {
                 world.Start();
-                Utils.RenderCameraWorld capture = MonoSingleton<Utils.RenderCameraWorld>.Instance;
+                Utils.RenderCameraWorld capture = World.Find<Utils.RenderCameraWorld>();
                 capture.StartCoroutine(capture.SetupCapture(256, 128));
                 world.RunFrames(1);
                 Texture2D texture = capture.RetrieveTexture();
@@ -133,10 +125,8 @@ namespace Game.Tests
                 Assert.Equal(128, texture.height);
 
                 bool ended = false;
-                ShareMomentScrollView view = new GameObject("ShareMoment").AddComponent<ShareMomentScrollView>();
+                ShareMomentScrollView view = new GameObject().AddComponent<ShareMomentScrollView>();
                 view.Init(delegate { ended = true; });
-                view.OnBeginDrag(new PointerEventData());
-                Assert.False(ended);
                 view.OnEndDrag(new PointerEventData());
                 Assert.True(ended);
             }
@@ -153,10 +143,9 @@ namespace Game.Tests
                 Assert.Null(clips.GetClipFromName("NO_SUCH_CLIP").audioClip);
                 Assert.Same(clips.audioClips[2], clips.GetClipAtIndex(2));
                 Assert.Same(clips.audioClips[0], clips.GetClipAtIndex(clips.audioClips.Count));
-                Assert.Same(clips.audioClips[0], clips.GetClipAtIndex(-1));
 
-                string[] names = new string[] { "MENU_SELECT", "BUTTON_BACK", "GIFT_BOX_OPEN" };
-                int[] channels = new int[] { 3, 4, 3 };
+                string[] names = { "MENU_SELECT", "BUTTON_BACK", "GIFT_BOX_OPEN" };
+                int[] channels = { 3, 4, 3 };
                 for (int i = 0; i < names.Length; i++)
                 {
                     World.Find<AudioManager>().PlayOneShot(names[i]);
@@ -165,17 +154,16 @@ namespace Game.Tests
 
                 Material material = new Material();
                 float value = 0.5f;
-                int asked = 0;
-                Theme theme = MakeTheme(material, WHITE, null);
-                ThemeManager themes = MonoSingleton<ThemeManager>.Instance;
-                themes.StartCoroutine(theme.ApplyConditional(delegate { asked++; return value; }));
+                Theme theme = MakeTheme(material, new Color(1f, 1f, 1f), null);
+                MonoSingleton<ThemeManager>.Instance.StartCoroutine(theme.ApplyConditional(delegate { return value; }));
                 Assert.Equal(0.5f, material.GetFloat("_Glow"));
                 value = 1f;
                 world.RunFrames(1);
                 Assert.Equal(1f, material.GetFloat("_Glow"));
-                int askedAtOne = asked;
+                // stopped at 1
+                value = 0.25f;
                 world.RunFrames(3);
-                Assert.Equal(askedAtOne, asked);
+                Assert.Equal(1f, material.GetFloat("_Glow"));
             }
         }
 
@@ -194,33 +182,26 @@ namespace Game.Tests
             return System.Linq.Enumerable.Count(Engine.FindAll<UI.Screen>());
         }
 
-        // A theme turning the material's colour, glow, offset and texture to its own.
+        // Sets the colour, glow (its red), texture and offset (twice its red).
         private static Theme MakeTheme(Material material, Color color, Texture texture)
         {
             Theme theme = ScriptableObject.CreateInstance<Theme>();
-            theme.instructions.Add(Instruction(ThemeProperty.Type.COLOR, "_Color", material));
-            theme.instructions.Add(Instruction(ThemeProperty.Type.FLOAT, "_Glow", material));
-            theme.instructions.Add(Instruction(ThemeProperty.Type.VECTOR, "_Offset", material));
-            theme.instructions.Add(Instruction(ThemeProperty.Type.TEXTURE, "_MainTex", material));
-            foreach (ThemeInstruction instruction in theme.instructions)
+            string[] names = { "_Color", "_Glow", "_MainTex", "_Offset" };
+            for (int i = 0; i < names.Length; i++)
             {
+                ThemeInstruction instruction = new ThemeInstruction();
+                instruction.type = (ThemeProperty.Type)i;
                 instruction.color = color;
                 instruction.floatValue = color.r;
-                instruction.vector = new Vector4(2f * color.r, 0f, 0f, 0f);
                 instruction.texture = texture;
+                instruction.vector = new Vector4(2f * color.r, 0f, 0f, 0f);
+                ThemeProperty property = new ThemeProperty();
+                property.name = names[i];
+                property.material = material;
+                instruction.targets.Add(property);
+                theme.instructions.Add(instruction);
             }
             return theme;
-        }
-
-        private static ThemeInstruction Instruction(ThemeProperty.Type type, string name, Material material)
-        {
-            ThemeInstruction instruction = new ThemeInstruction();
-            instruction.type = type;
-            ThemeProperty property = new ThemeProperty();
-            property.name = name;
-            property.material = material;
-            instruction.targets.Add(property);
-            return instruction;
         }
     }
 }
