@@ -36,8 +36,20 @@ namespace EvrarioObjects
             public int[] levels = new int[] { 50, 100, 150, 200, 300 };
         }
 
+        [System.Serializable]
+        public class AnalyticsUAEventsSettings
+        {
+            // The time window in milliseconds, and how many of each action in it send the event.
+            public long windowMilliseconds = 24L * 60 * 60 * 1000;
+            public int adsWatched = 5;
+            public int interAdsWatched = 5;
+            public int rewardAdsWatched = 3;
+            public int adsClicked = 2;
+        }
+
         public SaveDataManagerSettings saveDataManagerSettings = new SaveDataManagerSettings();
         public CrossPromotionSettings crossPromotionSettings = new CrossPromotionSettings();
         public XPSystemSettings xpSystemSettings = new XPSystemSettings();
+        public AnalyticsUAEventsSettings analyticsUAEventsSettings = new AnalyticsUAEventsSettings();
     }
 }

@@ -75,6 +75,24 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void UAEventIsSentWhenTheSettingsCountOfRewardedAdsFallsInTheWindow()
+        {
+            using (World world = new World())
+            {
+                world.Server.Catalogue.settings["analyticsUAEventsSettings"]["rewardAdsWatched"] = 2;
+                world.Start();
+                for (int i = 0; i < 3; i++)
+                {
+                    AdsManager.Instance.ShowUserRequestedAd(null, UI.DoubleXPButton.LOCATION_DOUBLE_XP);
+                    world.RunFrames(30);
+                }
+                Assert.True(world.RunUntil(() => world.Server.GetAnalyticsEvents().Exists(e => (string)e["name"] == "2_RewardAdsWatchedIn_86400000_Milliseconds")));
+                world.RunFrames(30);
+                Assert.Single(world.Server.GetAnalyticsEvents(), e => ((string)e["name"]).StartsWith("2_RewardAds"));
+            }
+        }
+
+        [Fact]
         public void RewardedVideoOutcomesAndSoundDuringTheAd()
         {
             using (World world = new World())

@@ -11,36 +11,34 @@ namespace Core.Ads
     /// </summary>
     public static class AnalyticUAEvents
     {
-        private const long WINDOW_MILLISECONDS = 24L * 60 * 60 * 1000;
-
         private const string ADS_WATCHED = "_Y_AdsWatchedIn_X_Milliseconds";
         private const string INTER_ADS_WATCHED = "_Y_InterAdsWatchedIn_X_Milliseconds";
         private const string REWARD_ADS_WATCHED = "_Y_RewardAdsWatchedIn_X_Milliseconds";
         private const string ADS_CLICKED = "_Y_AdsClickedIn_X_Milliseconds";
 
-        private const int ADS_WATCHED_COUNT = 5;
-        private const int INTER_ADS_WATCHED_COUNT = 5;
-        private const int REWARD_ADS_WATCHED_COUNT = 3;
-        private const int ADS_CLICKED_COUNT = 2;
-
         public static void TryToSendEventYAdsWatchedInXHours()
         {
-            CountAndTryToSend(ADS_WATCHED, ADS_WATCHED_COUNT);
+            CountAndTryToSend(ADS_WATCHED, GetSettings().adsWatched);
         }
 
         public static void TryToSendEventYInterAdsWatchedInXHours()
         {
-            CountAndTryToSend(INTER_ADS_WATCHED, INTER_ADS_WATCHED_COUNT);
+            CountAndTryToSend(INTER_ADS_WATCHED, GetSettings().interAdsWatched);
         }
 
         public static void TryToSendEventYRewardAdsWatchedInXHours()
         {
-            CountAndTryToSend(REWARD_ADS_WATCHED, REWARD_ADS_WATCHED_COUNT);
+            CountAndTryToSend(REWARD_ADS_WATCHED, GetSettings().rewardAdsWatched);
         }
 
         public static void TryToSendEventYAdsClickedInXHours()
         {
-            CountAndTryToSend(ADS_CLICKED, ADS_CLICKED_COUNT);
+            CountAndTryToSend(ADS_CLICKED, GetSettings().adsClicked);
+        }
+
+        private static EvrarioObjects.GameSettings.AnalyticsUAEventsSettings GetSettings()
+        {
+            return MonoSingleton<Evrario.GameSettingsManager>.Instance.GetGameSettings().analyticsUAEventsSettings;
         }
 
         /// <summary>
@@ -50,12 +48,13 @@ namespace Core.Ads
         private static void CountAndTryToSend(string eventKey, int count)
         {
             long now = Date.GetEpochTimeMills();
+            long window = GetSettings().windowMilliseconds;
             List<string> times = new List<string>();
             string stored = SaveDataManager.GetString(BucketAnalyticsUAEvents.ANALYTICS_UA_EVENTS_TIMESTAMPS, eventKey);
             foreach (string time in stored.Split(','))
             {
                 long timeStamp;
-                if (long.TryParse(time, out timeStamp) && now - timeStamp < WINDOW_MILLISECONDS)
+                if (long.TryParse(time, out timeStamp) && now - timeStamp < window)
                 {
                     times.Add(time);
                 }
@@ -64,7 +63,7 @@ namespace Core.Ads
 
             if (times.Count >= count)
             {
-                string eventName = eventKey.Replace("_Y_", count + "_").Replace("_X_", "_" + WINDOW_MILLISECONDS + "_");
+                string eventName = eventKey.Replace("_Y_", count + "_").Replace("_X_", "_" + window + "_");
                 Dispatcher.SendEvent(eventName);
                 times.Clear();
             }
