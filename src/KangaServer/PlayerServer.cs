@@ -1,6 +1,7 @@
 /*
  * Creates the player on the server. On success the new player's id is kept on the device, the
- * server client is authenticated with it (so held requests go out) and NewPlayer is raised.
+ * server client is authenticated with it (so held requests go out), NewPlayer is raised, and
+ * ServerRecievedCountryCode when the server answered the player's country.
  */
 using System.Collections;
 using System.Globalization;
@@ -57,6 +58,10 @@ namespace KangaServer
                     PlayerPrefs.Save();
                     Core.Utils.MonoSingleton<Evrario.Server>.Instance.SetAuthPlayer(player.objectID);
                     Evrario.Utils.EvrarioEvents.SendNewPlayerEvent(player);
+                    if (!string.IsNullOrEmpty(player.country))
+                    {
+                        Evrario.Utils.EvrarioEvents.SendServerRecievedCountryCodeEvent();
+                    }
                 },
                 null, abGroups);
         }

@@ -327,6 +327,9 @@ namespace GameServer
         {
             PlayerRecord player = GetOrAdoptPlayer(Guid.NewGuid().ToString("N"));
             player.locale = GetString(body, "locale");
+            // The country code as a real server would find it; here, the locale's region.
+            string[] localeParts = (player.locale ?? string.Empty).Split('-', '_');
+            player.country = localeParts.Length > 1 ? localeParts[localeParts.Length - 1] : player.country;
             JsonObject groups = body["client_ab_groups"] as JsonObject;
             if (groups != null)
             {
