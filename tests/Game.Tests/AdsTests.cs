@@ -81,6 +81,7 @@ namespace Game.Tests
             {
                 world.Server.Catalogue.settings["analyticsUAEventsSettings"]["rewardAdsWatched"] = 2;
                 world.Start();
+                Assert.True(world.RunUntil(() => PlankServerObjects.PlankGameSettingsManager.Instance.GetGameSettings().analyticsUAEventsSettings.rewardAdsWatched == 2));
                 for (int i = 0; i < 3; i++)
                 {
                     AdsManager.Instance.ShowUserRequestedAd(null, UI.DoubleXPButton.LOCATION_DOUBLE_XP);

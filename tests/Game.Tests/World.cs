@@ -48,6 +48,11 @@ namespace Game.Tests
             Shutdown();
             Host.Scene.Build();
             RunFrames(frames);
+            if (frames > 0)
+            {
+                // A loaded machine answers late: let the start's requests come back before the test goes on.
+                RunUntil(() => !Evrario.Server.Instance.HasPendingRequests(), 900);
+            }
             return this;
         }
 
