@@ -22,7 +22,6 @@ namespace UnityEngine.Purchasing
 
 	public enum InitializationFailureReason
 	{
-		PurchasingUnavailable
 	}
 
 	public enum PurchaseFailureReason

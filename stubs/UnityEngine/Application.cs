@@ -9,7 +9,6 @@ namespace UnityEngine
     public enum NetworkReachability
     {
         NotReachable = 0,
-        ReachableViaCarrierDataNetwork = 1,
         ReachableViaLocalAreaNetwork = 2
     }
 
@@ -152,12 +151,6 @@ namespace UnityEngine
             return s_random.Next(min, max);
         }
 
-        // both ends inclusive
-        public static float Range(float min, float max)
-        {
-            return min + (float)s_random.NextDouble() * (max - min);
-        }
-
         public static float value
         {
             get { return (float)s_random.NextDouble(); }
@@ -210,13 +203,11 @@ namespace UnityEngine
         private const string FILE_NAME = "playerprefs.json";
         private static string s_loadedPath;
         private static Dictionary<string, int> s_ints = new Dictionary<string, int>();
-        private static Dictionary<string, float> s_floats = new Dictionary<string, float>();
         private static Dictionary<string, string> s_strings = new Dictionary<string, string>();
 
         private class Store
         {
             public Dictionary<string, int> ints { get; set; }
-            public Dictionary<string, float> floats { get; set; }
             public Dictionary<string, string> strings { get; set; }
         }
 
@@ -227,11 +218,6 @@ namespace UnityEngine
             return s_ints.TryGetValue(key, out value) ? value : defaultValue;
         }
 
-        public static int GetInt(string key)
-        {
-            return GetInt(key, 0);
-        }
-
         public static void SetInt(string key, int value)
         {
             Load();
@@ -240,36 +226,11 @@ namespace UnityEngine
             Write();
         }
 
-        public static float GetFloat(string key, float defaultValue)
-        {
-            Load();
-            float value;
-            return s_floats.TryGetValue(key, out value) ? value : defaultValue;
-        }
-
-        public static float GetFloat(string key)
-        {
-            return GetFloat(key, 0f);
-        }
-
-        public static void SetFloat(string key, float value)
-        {
-            Load();
-            RemoveKey(key);
-            s_floats[key] = value;
-            Write();
-        }
-
         public static string GetString(string key, string defaultValue)
         {
             Load();
             string value;
             return s_strings.TryGetValue(key, out value) ? value : defaultValue;
-        }
-
-        public static string GetString(string key)
-        {
-            return GetString(key, string.Empty);
         }
 
         public static void SetString(string key, string value)
@@ -283,7 +244,7 @@ namespace UnityEngine
         public static bool HasKey(string key)
         {
             Load();
-            return s_ints.ContainsKey(key) || s_floats.ContainsKey(key) || s_strings.ContainsKey(key);
+            return s_ints.ContainsKey(key) || s_strings.ContainsKey(key);
         }
 
         public static void DeleteKey(string key)
@@ -303,14 +264,12 @@ namespace UnityEngine
         {
             s_loadedPath = null;
             s_ints.Clear();
-            s_floats.Clear();
             s_strings.Clear();
         }
 
         private static void RemoveKey(string key)
         {
             s_ints.Remove(key);
-            s_floats.Remove(key);
             s_strings.Remove(key);
         }
 
@@ -341,10 +300,6 @@ namespace UnityEngine
                     {
                         s_ints = store.ints;
                     }
-                    if (store.floats != null)
-                    {
-                        s_floats = store.floats;
-                    }
                     if (store.strings != null)
                     {
                         s_strings = store.strings;
@@ -361,7 +316,6 @@ namespace UnityEngine
         {
             Store store = new Store();
             store.ints = s_ints;
-            store.floats = s_floats;
             store.strings = s_strings;
             File.WriteAllText(s_loadedPath, JsonSerializer.Serialize(store));
         }

@@ -33,7 +33,6 @@ namespace UnityEngine
         private AudioClip m_clip;
         private bool m_loop;
         private float m_volume = 1f;
-        private bool m_mute;
         private bool m_playing;
         private bool m_paused;
         private float m_playTime;
@@ -55,12 +54,6 @@ namespace UnityEngine
         {
             get { return m_volume; }
             set { m_volume = Mathf.Clamp(value, 0f, 1f); }
-        }
-
-        public bool mute
-        {
-            get { return m_mute; }
-            set { m_mute = value; }
         }
 
         public AudioMixerGroup outputAudioMixerGroup
@@ -145,7 +138,6 @@ namespace UnityEngine.Audio
     public class AudioMixer : Object
     {
         private List<AudioMixerGroup> m_groups = new List<AudioMixerGroup>();
-        private List<AudioMixerSnapshot> m_snapshots = new List<AudioMixerSnapshot>();
 
         // Stand-in: the snapshot last transitioned to.
         public AudioMixerSnapshot CurrentSnapshot { get; internal set; }
@@ -154,7 +146,6 @@ namespace UnityEngine.Audio
         public AudioMixerGroup AddGroup(string name)
         {
             AudioMixerGroup group = new AudioMixerGroup(name);
-            group.m_mixer = this;
             m_groups.Add(group);
             return group;
         }
@@ -163,7 +154,6 @@ namespace UnityEngine.Audio
         {
             AudioMixerSnapshot snapshot = new AudioMixerSnapshot(name);
             snapshot.m_mixer = this;
-            m_snapshots.Add(snapshot);
             return snapshot;
         }
 
@@ -180,24 +170,10 @@ namespace UnityEngine.Audio
             }
             return result.ToArray();
         }
-
-        public AudioMixerSnapshot FindSnapshot(string name)
-        {
-            foreach (AudioMixerSnapshot s in m_snapshots)
-            {
-                if (s.name == name)
-                {
-                    return s;
-                }
-            }
-            return null;
-        }
     }
 
     public class AudioMixerGroup : Object
     {
-        internal AudioMixer m_mixer;
-
         public AudioMixerGroup()
         {
         }
@@ -205,11 +181,6 @@ namespace UnityEngine.Audio
         public AudioMixerGroup(string name)
         {
             m_name = name;
-        }
-
-        public AudioMixer audioMixer
-        {
-            get { return m_mixer; }
         }
     }
 
@@ -224,11 +195,6 @@ namespace UnityEngine.Audio
         public AudioMixerSnapshot(string name)
         {
             m_name = name;
-        }
-
-        public AudioMixer audioMixer
-        {
-            get { return m_mixer; }
         }
 
         public void TransitionTo(float timeToReach)

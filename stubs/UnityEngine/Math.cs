@@ -378,12 +378,6 @@ namespace UnityEngine
     {
         public float time;
         public float value;
-
-        public Keyframe(float time, float value)
-        {
-            this.time = time;
-            this.value = value;
-        }
     }
 
     // Piecewise-linear curve over its keys (Unity uses Hermite tangents; linear is close enough here).
@@ -395,11 +389,6 @@ namespace UnityEngine
         public AnimationCurve()
         {
             m_keys = new Keyframe[0];
-        }
-
-        public AnimationCurve(params Keyframe[] keys)
-        {
-            m_keys = keys ?? new Keyframe[0];
         }
 
         public Keyframe[] keys

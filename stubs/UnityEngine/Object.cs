@@ -74,10 +74,6 @@ namespace UnityEngine
             Engine.QueueDestroy(obj);
         }
 
-        public static void DontDestroyOnLoad(Object target)
-        {
-        }
-
         public static T Instantiate<T>(T original) where T : Object
         {
             return (T)Cloner.Instantiate(original, null, true);
@@ -113,11 +109,6 @@ namespace UnityEngine
         // Engine classes copy their private state here when cloned by Instantiate.
         internal virtual void CopyEngineState(Object source, Dictionary<Object, Object> map)
         {
-        }
-
-        internal object ShallowCopy()
-        {
-            return MemberwiseClone();
         }
     }
 
@@ -224,11 +215,6 @@ namespace UnityEngine
         public void Invoke(string methodName, float time)
         {
             Engine.AddInvoke(this, methodName, time);
-        }
-
-        public void CancelInvoke()
-        {
-            Engine.CancelInvokes(this);
         }
     }
 

@@ -12,9 +12,6 @@ namespace UnityEngine
 
     public struct RaycastHit
     {
-        internal Vector3 m_point;
-        internal float m_distance;
-        internal Collider m_collider;
     }
 
     public class Rigidbody : Component
@@ -118,14 +115,7 @@ namespace UnityEngine
 
     public class BoxCollider : Collider
     {
-        private Vector3 m_center = Vector3.zero;
         private Vector3 m_size = Vector3.one;
-
-        public Vector3 center
-        {
-            get { return m_center; }
-            set { m_center = value; }
-        }
 
         public Vector3 size
         {
@@ -145,9 +135,9 @@ namespace UnityEngine
             for (int i = 0; i < 8; i++)
             {
                 Vector3 corner = new Vector3(
-                    m_center.x + ((i & 1) == 0 ? -0.5f : 0.5f) * m_size.x,
-                    m_center.y + ((i & 2) == 0 ? -0.5f : 0.5f) * m_size.y,
-                    m_center.z + ((i & 4) == 0 ? -0.5f : 0.5f) * m_size.z);
+                    ((i & 1) == 0 ? -0.5f : 0.5f) * m_size.x,
+                    ((i & 2) == 0 ? -0.5f : 0.5f) * m_size.y,
+                    ((i & 4) == 0 ? -0.5f : 0.5f) * m_size.z);
                 Vector3 world = pos + rot * Vector3.Scale(scale, corner);
                 min = new Vector3(Math.Min(min.x, world.x), Math.Min(min.y, world.y), Math.Min(min.z, world.z));
                 max = new Vector3(Math.Max(max.x, world.x), Math.Max(max.y, world.y), Math.Max(max.z, world.z));
@@ -181,9 +171,6 @@ namespace UnityEngine
                 {
                     best = distance;
                     found = true;
-                    hitInfo.m_distance = distance;
-                    hitInfo.m_point = origin + dir * distance;
-                    hitInfo.m_collider = c;
                 }
             }
             return found;

@@ -164,7 +164,6 @@ namespace UnityEngine
 
     public sealed class Camera : Behaviour
     {
-        private int m_pixelWidth = 1920;
         private int m_pixelHeight = 1080;
         private float m_orthographicSize = 5f;
         private RenderTexture m_targetTexture;
@@ -187,13 +186,7 @@ namespace UnityEngine
             }
         }
 
-        // Settable in the stand-in (default 1920 x 1080); the target texture's size while one is set.
-        public int pixelWidth
-        {
-            get { return m_targetTexture != null ? m_targetTexture.width : m_pixelWidth; }
-            set { m_pixelWidth = value; }
-        }
-
+        // Settable in the stand-in (default 1080); the target texture's height while one is set.
         public int pixelHeight
         {
             get { return m_targetTexture != null ? m_targetTexture.height : m_pixelHeight; }
@@ -222,24 +215,15 @@ namespace UnityEngine
     {
     }
 
-    public class Animator : Behaviour, IEngineTick
+    public class Animator : Behaviour
     {
-        private const float DEFAULT_STATE_LENGTH = 0.5f;
-        private Dictionary<string, float> m_stateLength = new Dictionary<string, float>();
         private string m_state;
-        private float m_stateTime;
         private float m_speed = 1f;
 
         public float speed
         {
             get { return m_speed; }
             set { m_speed = value; }
-        }
-
-        // Stand-in: the length in seconds of each state (a state not listed lasts 0.5 s).
-        public Dictionary<string, float> stateLength
-        {
-            get { return m_stateLength; }
         }
 
         public void Play(string stateName)
@@ -250,7 +234,6 @@ namespace UnityEngine
         public void Play(string stateName, int layer, float normalizedTime)
         {
             m_state = stateName;
-            m_stateTime = normalizedTime * GetStateLength(stateName);
         }
 
         // Stand-in: the state last played (null before any).
@@ -258,39 +241,12 @@ namespace UnityEngine
         {
             return m_state;
         }
-
-        // Stand-in: true while that state is the current one and has not reached its end.
-        public bool IsPlaying(string stateName)
-        {
-            return m_state != null && m_state == stateName && m_stateTime < GetStateLength(stateName);
-        }
-
-        private float GetStateLength(string stateName)
-        {
-            float length;
-            return m_stateLength.TryGetValue(stateName, out length) ? length : DEFAULT_STATE_LENGTH;
-        }
-
-        void IEngineTick.EngineTick(float deltaTime)
-        {
-            if (m_state != null && isActiveAndEnabled)
-            {
-                m_stateTime += deltaTime * m_speed;
-            }
-        }
-
-        internal override void CopyEngineState(Object source, Dictionary<Object, Object> map)
-        {
-            m_stateLength = new Dictionary<string, float>(((Animator)source).m_stateLength);
-        }
     }
 
-    public class ParticleSystem : Component, IEngineTick
+    public class ParticleSystem : Component
     {
         internal float m_duration = 5f;
-        internal bool m_loop = true;
         private bool m_playing;
-        private float m_time;
 
         public struct MainModule
         {
@@ -305,12 +261,6 @@ namespace UnityEngine
             {
                 get { return m_system.m_duration; }
                 set { m_system.m_duration = value; }
-            }
-
-            public bool loop
-            {
-                get { return m_system.m_loop; }
-                set { m_system.m_loop = value; }
             }
         }
 
@@ -327,25 +277,11 @@ namespace UnityEngine
         public void Play()
         {
             m_playing = true;
-            m_time = 0f;
         }
 
         public void Stop()
         {
             m_playing = false;
-        }
-
-        void IEngineTick.EngineTick(float deltaTime)
-        {
-            if (!m_playing || m_loop)
-            {
-                return;
-            }
-            m_time += deltaTime;
-            if (m_time >= m_duration)
-            {
-                m_playing = false;
-            }
         }
     }
 }

@@ -135,11 +135,6 @@ namespace UnityEngine.Events
             m_listeners.Add(call);
         }
 
-        public void RemoveListener(UnityAction<T0> call)
-        {
-            m_listeners.Remove(call);
-        }
-
         public void Invoke(T0 arg0)
         {
             UnityAction<T0>[] listeners = m_listeners.ToArray();
