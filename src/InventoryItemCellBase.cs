@@ -15,14 +15,8 @@ public class InventoryItemCellBase : MonoBehaviour
     [SerializeField]
     protected Text m_name;
 
-    protected InventoryItem m_item;
-    protected bool m_watchVideoToEquip;
-
     public void Config(InventoryItem item, bool watchVideoToEquip)
     {
-        m_item = item;
-        m_watchVideoToEquip = watchVideoToEquip;
-
         InventoryItemAccessor accessor = MonoSingleton<InventoryItemThemeManager>.Instance.GetItemInformation(item);
         m_image.sprite = accessor.displayImage;
         m_name.text = TextManager.Get(accessor.localisationKey);

@@ -43,7 +43,6 @@ namespace Evrario
 
         private class StoredRequest
         {
-            public string id;
             public string method;
             public string path;
             public string body;
@@ -219,7 +218,6 @@ namespace Evrario
             if (request.retryRequestFromDisk)
             {
                 StoredRequest stored = new StoredRequest();
-                stored.id = Guid.NewGuid().ToString();
                 stored.method = pending.method;
                 stored.path = pending.path;
                 stored.body = pending.body;

@@ -9,8 +9,6 @@ namespace Quests
     /// </summary>
     public class Quest
     {
-        public const string QUEST_COMPLETE_TRIGGER = "QuestComplete";
-
         private string m_id;
         private string m_trigger;
         private string m_objective;

@@ -122,7 +122,7 @@ namespace Game.Tests
                 QuestSystem quests = QuestSystem.Instance;
                 Assert.True(quests.Active);
                 quests.AddQuest(new Quest("first", "run", "rescue"));
-                quests.AddQuest(new Quest("next", Quest.QUEST_COMPLETE_TRIGGER, "level", "first"));
+                quests.AddQuest(new Quest("next", "QuestComplete", "level", "first"));
                 quests.SendQuestTriggerEvent("run");
                 Assert.True(quests.IsQuestActive("first") && !quests.IsQuestActive("next"));
                 quests.SendQuestObjectiveEvent("rescue");
@@ -168,7 +168,7 @@ namespace Game.Tests
             QuestSystem quests = new QuestSystem();
             quests.Initialize();
             quests.AddQuest(new Quest("first", "run", "rescue"));
-            quests.AddQuest(new Quest("next", Quest.QUEST_COMPLETE_TRIGGER, "level", "first"));
+            quests.AddQuest(new Quest("next", "QuestComplete", "level", "first"));
             quests.ForceCompleteQuests(new List<string> { "first", "unknown" });
             Assert.True(quests.IsQuestCompleted("first") && quests.SearchWaitingQuestByName("first") == null);
             Assert.True(quests.GetActiveQuestCount() == 0 && quests.SearchWaitingQuestByName("next") != null);

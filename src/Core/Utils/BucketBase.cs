@@ -26,10 +26,6 @@ public abstract class BucketBase
     /// </summary>
     private bool m_recievedServerData = true;
 
-    public BucketBase()
-    {
-    }
-
     public abstract string GetBucketKey();
 
     /// <summary>
