@@ -28,28 +28,15 @@ namespace KangaServer
 
         public void GetBank()
         {
-            Evrario.Request request = new Evrario.Request();
-            request.method = "GET";
-            request.endpoint = "bank";
-            request.cacheToDisk = true;
-
-            KangaRequests.BaseOptions options = new KangaRequests.BaseOptions();
-            options.UpdateArgs(request.requestData.args);
-            Core.Utils.MonoSingleton<Evrario.Server>.Instance.QueueRequest(request, GetRequestGroup(),
+            QueueGet("bank", true,
                 (Hashtable error) => m_delegate.GetBankFail(),
                 m_delegate.GetBankSuccess,
-                m_delegate.GetBankCacheSuccess, 0, null);
+                m_delegate.GetBankCacheSuccess, 0);
         }
 
         public void GetCurrencies()
         {
-            Evrario.Request request = new Evrario.Request();
-            request.method = "GET";
-            request.endpoint = "currencies";
-
-            KangaRequests.BaseOptions options = new KangaRequests.BaseOptions();
-            options.UpdateArgs(request.requestData.args);
-            Core.Utils.MonoSingleton<Evrario.Server>.Instance.QueueRequest(request, GetRequestGroup(),
+            QueueGet("currencies", false,
                 (Hashtable error) => m_delegate.GetCurrenciesFail(),
                 (Evrario.ResponseObjectHandler objHandler) =>
                 {
@@ -64,7 +51,7 @@ namespace KangaServer
                     }
                     m_delegate.GetCurrenciesSuccess(currencies);
                 },
-                null, 0, null);
+                null, 0);
         }
     }
 }

@@ -28,32 +28,18 @@ namespace KangaServer
 
         public void GetInventoryItems(int cacheTime)
         {
-            Evrario.Request request = new Evrario.Request();
-            request.method = "GET";
-            request.endpoint = "inventory-items";
-            request.cacheToDisk = true;
-
-            KangaRequests.BaseOptions options = new KangaRequests.BaseOptions();
-            options.UpdateArgs(request.requestData.args);
-            Core.Utils.MonoSingleton<Evrario.Server>.Instance.QueueRequest(request, GetRequestGroup(),
+            QueueGet("inventory-items", true,
                 (Hashtable error) => m_delegate.FailedInventoryItems(),
                 HandleInventoryItems,
-                HandleInventoryItems, cacheTime, null);
+                HandleInventoryItems, cacheTime);
         }
 
         public void GetInventory(int cacheTime)
         {
-            Evrario.Request request = new Evrario.Request();
-            request.method = "GET";
-            request.endpoint = "inventory";
-            request.cacheToDisk = true;
-
-            KangaRequests.BaseOptions options = new KangaRequests.BaseOptions();
-            options.UpdateArgs(request.requestData.args);
-            Core.Utils.MonoSingleton<Evrario.Server>.Instance.QueueRequest(request, GetRequestGroup(),
+            QueueGet("inventory", true,
                 (Hashtable error) => m_delegate.FailedInventory(),
                 m_delegate.InventorySuccess,
-                m_delegate.InventoryCacheSuccess, cacheTime, null);
+                m_delegate.InventoryCacheSuccess, cacheTime);
         }
 
         private void HandleInventoryItems(Evrario.ResponseObjectHandler objHandler)
