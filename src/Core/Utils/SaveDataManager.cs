@@ -85,10 +85,6 @@ namespace Core.Utils
             {
                 return bucket;
             }
-            if (manager.m_defaultBucket == null)
-            {
-                manager.AddBucket(new BucketDefault());
-            }
             return manager.m_defaultBucket;
         }
 
@@ -99,10 +95,7 @@ namespace Core.Utils
 
         protected virtual void SaveToServer()
         {
-            foreach (BucketBase bucket in m_buckets)
-            {
-                bucket.SaveToDisk();
-            }
+            // Each bucket is already on the device (written on every change); the upload is the subclass's.
         }
 
         /// <summary>
