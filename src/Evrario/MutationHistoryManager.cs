@@ -6,7 +6,6 @@
  * server's new balances.
  */
 using System.Collections.Generic;
-using System.Text.Json;
 using UnityEngine;
 using EvrarioObjects;
 using KangaRequests;
@@ -21,6 +20,7 @@ namespace Evrario
             INVENTORY
         }
 
+        [System.Serializable]
         public class Mutation
         {
             public int mutationIndex;
@@ -32,6 +32,7 @@ namespace Evrario
             public string objectKey;
         }
 
+        [System.Serializable]
         private class History
         {
             public int nextIndex;
@@ -41,7 +42,6 @@ namespace Evrario
         public const string MUTATION_TYPE_DELTA = "delta";
         private const string PREFS_KEY = "evrario_mutation_history";
         private static readonly string[] RETURNED_OBJECT_TYPES = new string[] { PartialOnlineData.BANK_OBJECT, PartialOnlineData.INVENTORY_OBJECT };
-        private static JsonSerializerOptions s_options = new JsonSerializerOptions { IncludeFields = true };
 
         private History m_history = new History();
         private bool m_sending = false;
@@ -51,7 +51,7 @@ namespace Evrario
             string saved = PlayerPrefs.GetString(PREFS_KEY, string.Empty);
             if (!string.IsNullOrEmpty(saved))
             {
-                m_history = JsonSerializer.Deserialize<History>(saved, s_options);
+                m_history = JsonUtility.FromJson<History>(saved);
             }
             SendMutations();
         }
@@ -85,7 +85,7 @@ namespace Evrario
         // Hands the server's Bank and Inventory in the answer to their managers, or has them fetch again.
         public void RefreshBankAndInventory(ResponseObjectHandler objHandler)
         {
-            List<KeyValuePair<string, JsonElement>> banks = objHandler.FindObjects(typeof(Bank).Name);
+            List<KeyValuePair<string, System.Collections.Hashtable>> banks = objHandler.FindObjects(typeof(Bank).Name);
             if (banks.Count > 0)
             {
                 Market.BankManager.Instance.GetBankSuccess(new ResponseObjectHandler(banks));
@@ -95,7 +95,7 @@ namespace Evrario
                 new KangaServer.BankServer(Market.BankManager.Instance).GetBank();
             }
 
-            List<KeyValuePair<string, JsonElement>> inventories = objHandler.FindObjects(typeof(Inventory).Name);
+            List<KeyValuePair<string, System.Collections.Hashtable>> inventories = objHandler.FindObjects(typeof(Inventory).Name);
             if (inventories.Count > 0)
             {
                 Market.InventoryItemManager.Instance.InventorySuccess(new ResponseObjectHandler(inventories));
@@ -166,7 +166,7 @@ namespace Evrario
 
         private void Save()
         {
-            PlayerPrefs.SetString(PREFS_KEY, JsonSerializer.Serialize(m_history, s_options));
+            PlayerPrefs.SetString(PREFS_KEY, JsonUtility.ToJson(m_history));
             PlayerPrefs.Save();
         }
     }

@@ -65,7 +65,7 @@ namespace Evrario
                     body[entry.Key] = entry.Value;
                 }
             }
-            return System.Text.Json.JsonSerializer.Serialize(Canonical(body));
+            return JSON.JsonEncode(Canonical(body));
         }
 
         // Keys sorted, so the same request always gives the same body (it is part of the cache key).

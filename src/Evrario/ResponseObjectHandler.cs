@@ -1,42 +1,24 @@
 /*
- * A server answer: hits in order and helper objects by id, each a JSON object with a "type" naming
+ * A server answer, decoded by JSON.JsonDecode: hits in order and helper objects by id, each a JSON object with a "type" naming
  * its EvrarioObjects class. Objects are read as T only when their type is T's class name; a
  * subclass registered for T (RegisterSubclass) is read instead of T.
  */
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Text.Json;
-using System.Text.Json.Serialization;
+using System.Globalization;
+using System.Reflection;
 
 namespace Evrario
 {
     public class ResponseObjectHandler
     {
-        // Hashtable fields are read by the game's JSON decoder from the raw text of the property.
-        private class HashtableConverter : JsonConverter<Hashtable>
-        {
-            public override Hashtable Read(ref Utf8JsonReader reader, Type typeToConvert, JsonSerializerOptions options)
-            {
-                using (JsonDocument document = JsonDocument.ParseValue(ref reader))
-                {
-                    return JSON.JsonDecode(document.RootElement.GetRawText()) as Hashtable;
-                }
-            }
-
-            public override void Write(Utf8JsonWriter writer, Hashtable value, JsonSerializerOptions options)
-            {
-                JsonSerializer.Serialize(writer, (IDictionary)value);
-            }
-        }
-
-        private static JsonSerializerOptions s_options;
         private static Dictionary<Type, Type> s_subclasses = new Dictionary<Type, Type>();
 
         private List<string> m_order = new List<string>();
-        private Dictionary<string, JsonElement> m_hits = new Dictionary<string, JsonElement>();
+        private Dictionary<string, Hashtable> m_hits = new Dictionary<string, Hashtable>();
         private List<string> m_helperOrder = new List<string>();
-        private Dictionary<string, JsonElement> m_helpers = new Dictionary<string, JsonElement>();
+        private Dictionary<string, Hashtable> m_helpers = new Dictionary<string, Hashtable>();
         private Dictionary<string, object> m_read = new Dictionary<string, object>();
 
         public static void RegisterSubclass(Type baseType, Type subclass)
@@ -46,40 +28,42 @@ namespace Evrario
 
         public ResponseObjectHandler(string json)
         {
-            JsonElement root = JsonDocument.Parse(json).RootElement;
-            JsonElement section;
-            if (root.TryGetProperty("hits", out section) && section.ValueKind == JsonValueKind.Object)
+            Hashtable root = (Hashtable)JSON.JsonDecode(json);
+            Hashtable hits = root["hits"] as Hashtable;
+            if (hits != null)
             {
-                foreach (JsonProperty property in section.EnumerateObject())
+                foreach (DictionaryEntry hit in hits)
                 {
-                    m_hits[property.Name] = property.Value;
+                    m_hits[(string)hit.Key] = (Hashtable)hit.Value;
                 }
             }
-            if (root.TryGetProperty("order", out section) && section.ValueKind == JsonValueKind.Array)
+            ArrayList order = root["order"] as ArrayList;
+            if (order != null)
             {
-                foreach (JsonElement id in section.EnumerateArray())
+                foreach (object id in order)
                 {
-                    m_order.Add(id.GetString());
+                    m_order.Add((string)id);
                 }
             }
             else
             {
                 m_order.AddRange(m_hits.Keys);
             }
-            if (root.TryGetProperty("helpers", out section) && section.ValueKind == JsonValueKind.Object)
+            Hashtable helpers = root["helpers"] as Hashtable;
+            if (helpers != null)
             {
-                foreach (JsonProperty property in section.EnumerateObject())
+                foreach (DictionaryEntry helper in helpers)
                 {
-                    m_helperOrder.Add(property.Name);
-                    m_helpers[property.Name] = property.Value;
+                    m_helperOrder.Add((string)helper.Key);
+                    m_helpers[(string)helper.Key] = (Hashtable)helper.Value;
                 }
             }
         }
 
         // An answer made of the given objects as hits, in the given order.
-        public ResponseObjectHandler(List<KeyValuePair<string, JsonElement>> hits)
+        public ResponseObjectHandler(List<KeyValuePair<string, Hashtable>> hits)
         {
-            foreach (KeyValuePair<string, JsonElement> hit in hits)
+            foreach (KeyValuePair<string, Hashtable> hit in hits)
             {
                 if (!m_hits.ContainsKey(hit.Key))
                 {
@@ -90,21 +74,21 @@ namespace Evrario
         }
 
         // Every hit and helper object whose type is typeName, hits first.
-        public List<KeyValuePair<string, JsonElement>> FindObjects(string typeName)
+        public List<KeyValuePair<string, Hashtable>> FindObjects(string typeName)
         {
-            List<KeyValuePair<string, JsonElement>> found = new List<KeyValuePair<string, JsonElement>>();
+            List<KeyValuePair<string, Hashtable>> found = new List<KeyValuePair<string, Hashtable>>();
             foreach (string id in m_order)
             {
                 if (m_hits.ContainsKey(id) && GetTypeName(m_hits[id]) == typeName)
                 {
-                    found.Add(new KeyValuePair<string, JsonElement>(id, m_hits[id]));
+                    found.Add(new KeyValuePair<string, Hashtable>(id, m_hits[id]));
                 }
             }
             foreach (string id in m_helperOrder)
             {
                 if (GetTypeName(m_helpers[id]) == typeName)
                 {
-                    found.Add(new KeyValuePair<string, JsonElement>(id, m_helpers[id]));
+                    found.Add(new KeyValuePair<string, Hashtable>(id, m_helpers[id]));
                 }
             }
             return found;
@@ -174,20 +158,15 @@ namespace Evrario
             return helpers;
         }
 
-        private static string GetTypeName(JsonElement element)
+        private static string GetTypeName(Hashtable table)
         {
-            JsonElement type;
-            if (element.ValueKind == JsonValueKind.Object && element.TryGetProperty("type", out type) && type.ValueKind == JsonValueKind.String)
-            {
-                return type.GetString();
-            }
-            return null;
+            return table["type"] as string;
         }
 
         // The same object is handed out each time the same id is read as the same type.
-        private T Read<T>(string readKey, JsonElement element) where T : class
+        private T Read<T>(string readKey, Hashtable table) where T : class
         {
-            if (GetTypeName(element) != typeof(T).Name)
+            if (GetTypeName(table) != typeof(T).Name)
             {
                 return null;
             }
@@ -195,22 +174,56 @@ namespace Evrario
             if (!m_read.ContainsKey(readKey))
             {
                 Type target = s_subclasses.ContainsKey(typeof(T)) ? s_subclasses[typeof(T)] : typeof(T);
-                m_read[readKey] = element.Deserialize(target, GetOptions());
+                m_read[readKey] = FromTable(table, target);
             }
             return m_read[readKey] as T;
         }
 
-        private static JsonSerializerOptions GetOptions()
+        // The object's public fields from the table's keys.
+        private static object FromTable(Hashtable table, Type type)
         {
-            if (s_options == null)
+            object target = Activator.CreateInstance(type);
+            foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public))
             {
-                JsonSerializerOptions options = new JsonSerializerOptions();
-                options.IncludeFields = true;
-                options.NumberHandling = JsonNumberHandling.AllowReadingFromString;
-                options.Converters.Add(new HashtableConverter());
-                s_options = options;
+                if (table.ContainsKey(field.Name))
+                {
+                    field.SetValue(target, ToFieldValue(table[field.Name], field.FieldType));
+                }
             }
-            return s_options;
+            return target;
+        }
+
+        // A decoded value (Hashtable, ArrayList, string, double, bool or null) as the field's type.
+        private static object ToFieldValue(object value, Type type)
+        {
+            if (value == null || type.IsInstanceOfType(value))
+            {
+                return value;
+            }
+            if (type.IsArray)
+            {
+                ArrayList list = (ArrayList)value;
+                Array array = Array.CreateInstance(type.GetElementType(), list.Count);
+                for (int i = 0; i < list.Count; i++)
+                {
+                    array.SetValue(ToFieldValue(list[i], type.GetElementType()), i);
+                }
+                return array;
+            }
+            if (typeof(IDictionary).IsAssignableFrom(type))
+            {
+                IDictionary dictionary = (IDictionary)Activator.CreateInstance(type);
+                foreach (DictionaryEntry entry in (Hashtable)value)
+                {
+                    dictionary[entry.Key] = ToFieldValue(entry.Value, type.GetGenericArguments()[1]);
+                }
+                return dictionary;
+            }
+            if (value is Hashtable)
+            {
+                return FromTable((Hashtable)value, type);
+            }
+            return Convert.ChangeType(value, type, CultureInfo.InvariantCulture);
         }
     }
 }

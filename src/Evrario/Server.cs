@@ -21,8 +21,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net.Http;
 using System.Text;
-using System.Text.Json;
-using System.Text.Json.Nodes;
 using System.Threading.Tasks;
 using UnityEngine;
 
@@ -33,21 +31,6 @@ namespace Evrario
         public class ServerAuthDetails
         {
             public string authPlayerId;
-        }
-
-        private class CacheEntry
-        {
-            public long time;
-            public string body;
-        }
-
-        private class StoredRequest
-        {
-            public string method;
-            public string path;
-            public string body;
-            public string playerId;
-            public bool ignoreFrozen;
         }
 
         private class PendingRequest
@@ -61,7 +44,8 @@ namespace Evrario
             public string groupId;
             public bool cancelled;
             public Request request;
-            public StoredRequest stored;
+            // In the retry file: method, path, body, playerId, ignoreFrozen.
+            public Hashtable stored;
             public Action<Hashtable> errorCallback;
             public Action<ResponseObjectHandler> successCallback;
             public int status;
@@ -74,8 +58,6 @@ namespace Evrario
 
         public ServerAuthDetails AuthDetails = new ServerAuthDetails();
 
-        private static JsonSerializerOptions s_fileOptions = new JsonSerializerOptions { IncludeFields = true };
-
         private string m_baseUrl;
         private string m_cachePath;
         private string m_retryPath;
@@ -84,8 +66,9 @@ namespace Evrario
         private ConcurrentQueue<Action> m_mainThread = new ConcurrentQueue<Action>();
         private List<PendingRequest> m_live = new List<PendingRequest>();
         private List<PendingRequest> m_held = new List<PendingRequest>();
-        private Dictionary<string, CacheEntry> m_cache = new Dictionary<string, CacheEntry>();
-        private List<StoredRequest> m_retry = new List<StoredRequest>();
+        // Cache key -> { "time", "body" }.
+        private Hashtable m_cache = new Hashtable();
+        private ArrayList m_retry = new ArrayList();
         private bool m_writeCache = false;
 
         protected override void Init()
@@ -104,7 +87,7 @@ namespace Evrario
             m_retryPath = Path.Combine(Application.persistentDataPath, RETRY_FILE);
             if (File.Exists(m_cachePath))
             {
-                m_cache = JsonSerializer.Deserialize<Dictionary<string, CacheEntry>>(File.ReadAllText(m_cachePath), s_fileOptions);
+                m_cache = (Hashtable)JSON.JsonDecode(File.ReadAllText(m_cachePath));
             }
 
             m_client = new HttpClient();
@@ -115,15 +98,15 @@ namespace Evrario
             // Requests kept from an earlier run go out again.
             if (File.Exists(m_retryPath))
             {
-                m_retry = JsonSerializer.Deserialize<List<StoredRequest>>(File.ReadAllText(m_retryPath), s_fileOptions);
-                foreach (StoredRequest stored in m_retry)
+                m_retry = (ArrayList)JSON.JsonDecode(File.ReadAllText(m_retryPath));
+                foreach (Hashtable stored in m_retry)
                 {
                     PendingRequest pending = new PendingRequest();
-                    pending.method = stored.method;
-                    pending.path = stored.path;
-                    pending.body = stored.body;
-                    pending.playerId = stored.playerId;
-                    pending.ignoreFrozen = stored.ignoreFrozen || !string.IsNullOrEmpty(stored.playerId);
+                    pending.method = (string)stored["method"];
+                    pending.path = (string)stored["path"];
+                    pending.body = (string)stored["body"];
+                    pending.playerId = stored["playerId"] as string;
+                    pending.ignoreFrozen = (bool)stored["ignoreFrozen"] || !string.IsNullOrEmpty(pending.playerId);
                     pending.stored = stored;
                     Dispatch(pending);
                 }
@@ -177,12 +160,12 @@ namespace Evrario
             pending.successCallback = successCallback;
             m_live.Add(pending);
 
-            CacheEntry entry = m_cache.ContainsKey(pending.cacheKey) ? m_cache[pending.cacheKey] : null;
+            Hashtable entry = m_cache[pending.cacheKey] as Hashtable;
             if (request.onlyUseCache)
             {
                 if (entry != null)
                 {
-                    Answer(pending, successCallback, new ResponseObjectHandler(entry.body));
+                    Answer(pending, successCallback, new ResponseObjectHandler((string)entry["body"]));
                 }
                 else
                 {
@@ -191,9 +174,9 @@ namespace Evrario
                 return;
             }
 
-            if (entry != null && cacheTimeOut > 0 && Core.Utils.Date.GetEpochTimeMills() - entry.time < cacheTimeOut)
+            if (entry != null && cacheTimeOut > 0 && Core.Utils.Date.GetEpochTimeMills() - Convert.ToInt64(entry["time"]) < cacheTimeOut)
             {
-                Answer(pending, successCallback, new ResponseObjectHandler(entry.body));
+                Answer(pending, successCallback, new ResponseObjectHandler((string)entry["body"]));
                 return;
             }
 
@@ -206,7 +189,7 @@ namespace Evrario
                 }
                 else if (entry != null)
                 {
-                    cached = new ResponseObjectHandler(entry.body);
+                    cached = new ResponseObjectHandler((string)entry["body"]);
                 }
                 if (cached != null)
                 {
@@ -217,12 +200,12 @@ namespace Evrario
 
             if (request.retryRequestFromDisk)
             {
-                StoredRequest stored = new StoredRequest();
-                stored.method = pending.method;
-                stored.path = pending.path;
-                stored.body = pending.body;
-                stored.playerId = AuthDetails.authPlayerId;
-                stored.ignoreFrozen = pending.ignoreFrozen;
+                Hashtable stored = new Hashtable();
+                stored["method"] = pending.method;
+                stored["path"] = pending.path;
+                stored["body"] = pending.body;
+                stored["playerId"] = AuthDetails.authPlayerId;
+                stored["ignoreFrozen"] = pending.ignoreFrozen;
                 pending.stored = stored;
                 m_retry.Add(stored);
                 SaveRetries();
@@ -361,22 +344,12 @@ namespace Evrario
                 return;
             }
 
-            ResponseObjectHandler response;
-            try
-            {
-                response = new ResponseObjectHandler(pending.responseText);
-            }
-            catch (JsonException e)
-            {
-                Fail(pending, 0, e.Message);
-                return;
-            }
-
+            ResponseObjectHandler response = new ResponseObjectHandler(pending.responseText);
             if (pending.request != null && pending.request.cacheToDisk)
             {
-                CacheEntry entry = new CacheEntry();
-                entry.time = Core.Utils.Date.GetEpochTimeMills();
-                entry.body = KeepObjects(pending.responseText, pending.request.cacheObjectIDs);
+                Hashtable entry = new Hashtable();
+                entry["time"] = Core.Utils.Date.GetEpochTimeMills();
+                entry["body"] = KeepObjects(pending.responseText, pending.request.cacheObjectIDs);
                 m_cache[pending.cacheKey] = entry;
             }
 
@@ -435,10 +408,10 @@ namespace Evrario
 
         private ResponseObjectHandler SearchCache(string typeName)
         {
-            List<KeyValuePair<string, JsonElement>> found = new List<KeyValuePair<string, JsonElement>>();
-            foreach (CacheEntry entry in m_cache.Values)
+            List<KeyValuePair<string, Hashtable>> found = new List<KeyValuePair<string, Hashtable>>();
+            foreach (Hashtable entry in m_cache.Values)
             {
-                found.AddRange(new ResponseObjectHandler(entry.body).FindObjects(typeName));
+                found.AddRange(new ResponseObjectHandler((string)entry["body"]).FindObjects(typeName));
             }
             if (found.Count == 0)
             {
@@ -454,13 +427,13 @@ namespace Evrario
             {
                 return text;
             }
-            JsonObject root = JsonNode.Parse(text).AsObject();
+            Hashtable root = (Hashtable)JSON.JsonDecode(text);
             foreach (string section in new string[] { "hits", "helpers" })
             {
-                JsonObject objects = root[section] as JsonObject;
+                Hashtable objects = root[section] as Hashtable;
                 if (objects != null)
                 {
-                    foreach (string id in new List<string>(GetKeys(objects)))
+                    foreach (string id in new ArrayList(objects.Keys))
                     {
                         if (Array.IndexOf(ids, id) < 0)
                         {
@@ -469,43 +442,33 @@ namespace Evrario
                     }
                 }
             }
-            JsonArray order = root["order"] as JsonArray;
+            ArrayList order = root["order"] as ArrayList;
             if (order != null)
             {
-                JsonArray kept = new JsonArray();
-                foreach (JsonNode id in order)
+                ArrayList kept = new ArrayList();
+                foreach (string id in order)
                 {
-                    if (Array.IndexOf(ids, (string)id) >= 0)
+                    if (Array.IndexOf(ids, id) >= 0)
                     {
-                        kept.Add((string)id);
+                        kept.Add(id);
                     }
                 }
                 root["order"] = kept;
             }
-            return root.ToJsonString();
-        }
-
-        private static List<string> GetKeys(JsonObject objects)
-        {
-            List<string> keys = new List<string>();
-            foreach (KeyValuePair<string, JsonNode> pair in objects)
-            {
-                keys.Add(pair.Key);
-            }
-            return keys;
+            return JSON.JsonEncode(root);
         }
 
         private void SaveCache()
         {
             if (m_cachePath != null)
             {
-                File.WriteAllText(m_cachePath, JsonSerializer.Serialize(m_cache, s_fileOptions));
+                File.WriteAllText(m_cachePath, JSON.JsonEncode(m_cache));
             }
         }
 
         private void SaveRetries()
         {
-            File.WriteAllText(m_retryPath, JsonSerializer.Serialize(m_retry, s_fileOptions));
+            File.WriteAllText(m_retryPath, JSON.JsonEncode(m_retry));
         }
     }
 }
