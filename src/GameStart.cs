@@ -4,7 +4,6 @@
  * game settings, products, bank, inventory, pending mutations, ads, cross promotion (after the
  * settings), audio, analytics with its local storage, use stats and the quest system.
  */
-using Core.Utils;
 using Evrario.Utils;
 using EvrarioObjects;
 using PlankServerObjects;
@@ -33,12 +32,12 @@ public class GameStart : MonoBehaviour
         Core.Analytics.Dispatcher.SetLocalStorage(analyticLocalStorage);
 
         PlankGameSettingsManager.Instance.GetGameSettings();
-        _ = MonoSingleton<Evrario.Market.ProductManager>.Instance;
-        _ = MonoSingleton<Evrario.Market.BankManager>.Instance;
-        _ = MonoSingleton<Evrario.Market.InventoryItemManager>.Instance;
-        _ = MonoSingleton<Evrario.MutationHistoryManager>.Instance;
-        _ = MonoSingleton<Core.Ads.AdsManager>.Instance;
-        _ = MonoSingleton<Core.UseStatsManager>.Instance;
+        new GameObject("ProductManager").AddComponent<Evrario.Market.ProductManager>();
+        new GameObject("BankManager").AddComponent<Evrario.Market.BankManager>();
+        new GameObject("InventoryItemManager").AddComponent<Evrario.Market.InventoryItemManager>();
+        new GameObject("MutationHistoryManager").AddComponent<Evrario.MutationHistoryManager>();
+        new GameObject("AdsManager").AddComponent<Core.Ads.AdsManager>();
+        new GameObject("UseStatsManager").AddComponent<Core.UseStatsManager>();
 
         Quests.QuestSystem.Instance.Initialize();
     }
@@ -57,6 +56,6 @@ public class GameStart : MonoBehaviour
     private void HandleGameSettingsUpdated()
     {
         EvrarioEvents.GameSettingsUpdated -= HandleGameSettingsUpdated;
-        _ = MonoSingleton<Evrario.CrossPromotionManager>.Instance;
+        new GameObject("CrossPromotionManager").AddComponent<Evrario.CrossPromotionManager>();
     }
 }

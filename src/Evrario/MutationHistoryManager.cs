@@ -66,12 +66,6 @@ namespace Evrario
             return GetMutation(MutationObjectType.INVENTORY, code);
         }
 
-        // The device's own (not yet confirmed) balance of the item.
-        public int GetInventoryItemBalance(string code)
-        {
-            return GetMutation(MutationObjectType.INVENTORY, code);
-        }
-
         public void DoBankTransaction(string currencyCode, int amount, string description)
         {
             AddMutation(MutationObjectType.BANK, currencyCode, amount, description);
@@ -82,28 +76,11 @@ namespace Evrario
             AddMutation(MutationObjectType.INVENTORY, code, amount, string.Empty);
         }
 
-        // Hands the server's Bank and Inventory in the answer to their managers, or has them fetch again.
+        // Hands the server's Bank and Inventory in the answer to their managers.
         public void RefreshBankAndInventory(ResponseObjectHandler objHandler)
         {
-            List<KeyValuePair<string, System.Collections.Hashtable>> banks = objHandler.FindObjects(typeof(Bank).Name);
-            if (banks.Count > 0)
-            {
-                Market.BankManager.Instance.GetBankSuccess(new ResponseObjectHandler(banks));
-            }
-            else
-            {
-                new KangaServer.BankServer(Market.BankManager.Instance).GetBank();
-            }
-
-            List<KeyValuePair<string, System.Collections.Hashtable>> inventories = objHandler.FindObjects(typeof(Inventory).Name);
-            if (inventories.Count > 0)
-            {
-                Market.InventoryItemManager.Instance.InventorySuccess(new ResponseObjectHandler(inventories));
-            }
-            else
-            {
-                new KangaServer.InventoryServer(Market.InventoryItemManager.Instance).GetInventory(0);
-            }
+            Market.BankManager.Instance.GetBankSuccess(new ResponseObjectHandler(objHandler.FindObjects(typeof(Bank).Name)));
+            Market.InventoryItemManager.Instance.InventorySuccess(new ResponseObjectHandler(objHandler.FindObjects(typeof(Inventory).Name)));
         }
 
         private int GetMutation(MutationObjectType objectType, string key)

@@ -161,19 +161,6 @@ namespace Evrario
             m_live.Add(pending);
 
             Hashtable entry = m_cache[pending.cacheKey] as Hashtable;
-            if (request.onlyUseCache)
-            {
-                if (entry != null)
-                {
-                    Answer(pending, successCallback, new ResponseObjectHandler((string)entry["body"]));
-                }
-                else
-                {
-                    Fail(pending, 0, "nothing cached");
-                }
-                return;
-            }
-
             if (entry != null && cacheTimeOut > 0 && Core.Utils.Date.GetEpochTimeMills() - Convert.ToInt64(entry["time"]) < cacheTimeOut)
             {
                 Answer(pending, successCallback, new ResponseObjectHandler((string)entry["body"]));

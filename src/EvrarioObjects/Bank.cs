@@ -14,7 +14,5 @@ namespace EvrarioObjects
     [System.Serializable]
     public class Currency
     {
-        public string code;
-        public string name;
     }
 }

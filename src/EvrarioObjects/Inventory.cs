@@ -24,7 +24,6 @@ namespace EvrarioObjects
     [System.Serializable]
     public class InventoryItem
     {
-        public string objectID;
         public string code;
         public string clientID;
         public string categoryID;

@@ -26,12 +26,7 @@ namespace PlankServerObjects
 
         public new PlankGameSettings GetGameSettings()
         {
-            PlankGameSettings settings = base.GetGameSettings() as PlankGameSettings;
-            if (settings == null)
-            {
-                settings = new PlankGameSettings();
-            }
-            return settings;
+            return base.GetGameSettings() as PlankGameSettings;
         }
     }
 }

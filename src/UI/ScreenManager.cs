@@ -35,11 +35,6 @@ namespace UI
                 m_canvas = FindObjectOfType<Canvas>();
             }
 
-            if (m_canvas == null)
-            {
-                m_canvas = new GameObject("Canvas").AddComponent<Canvas>();
-            }
-
             return m_canvas;
         }
 

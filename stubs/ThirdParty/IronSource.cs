@@ -46,30 +46,19 @@ public class IronSourceAgent
 	private const int ERROR_BANNER_NO_FILL = 606;
 
 	private bool m_initialised = false;
-	private string m_appKey;
 	private bool m_interstitialReady = false;
 	private bool m_bannerShown = false;
-	private IronSourceBannerPosition m_bannerPosition;
-	private bool m_consent = false;
-	private bool m_paused = false;
 
 	private bool m_failNextShow = false;
 	private int m_failNextShowCode;
 	private string m_failNextShowDescription;
 
 	// Test hooks.
-	public HashSet<string> CappedRewardedVideoPlacements = new HashSet<string>();
 	public HashSet<string> CappedInterstitialPlacements = new HashSet<string>();
 	public IronSourceRewardedOrder RewardedOrder = IronSourceRewardedOrder.RewardedThenClosed;
 	public int BannerLoadsToFail = 0;
 
-	public bool IsInitialised { get { return m_initialised; } }
-	public string AppKey { get { return m_appKey; } }
-	public bool IsInterstitialLoaded { get { return m_interstitialReady; } }
 	public bool IsBannerShown { get { return m_bannerShown; } }
-	public IronSourceBannerPosition BannerPosition { get { return m_bannerPosition; } }
-	public bool HasConsent { get { return m_consent; } }
-	public bool IsPaused { get { return m_paused; } }
 
 	/// <summary>
 	/// Test hook: the next showRewardedVideo or showInterstitial fails with this error.
@@ -85,7 +74,6 @@ public class IronSourceAgent
 
 	public void init(string appKey, params string[] adUnits)
 	{
-		m_appKey = appKey;
 		if (!m_initialised)
 		{
 			m_initialised = true;
@@ -95,12 +83,10 @@ public class IronSourceAgent
 
 	public void onApplicationPause(bool isPaused)
 	{
-		m_paused = isPaused;
 	}
 
 	public void setConsent(bool consent)
 	{
-		m_consent = consent;
 	}
 
 	public bool isRewardedVideoAvailable()
@@ -110,7 +96,7 @@ public class IronSourceAgent
 
 	public bool isRewardedVideoPlacementCapped(string placementName)
 	{
-		return placementName != null && CappedRewardedVideoPlacements.Contains(placementName);
+		return false;
 	}
 
 	public void showRewardedVideo(string placementName)
@@ -193,7 +179,6 @@ public class IronSourceAgent
 		{
 			return;
 		}
-		m_bannerPosition = position;
 		if (BannerLoadsToFail > 0)
 		{
 			BannerLoadsToFail--;

@@ -102,9 +102,6 @@ namespace UnityEngine
 
     public class Debug
     {
-        // Stand-in hook: receives every line the log writes (after it is written to Console.Out).
-        public static Action<string> LogHandler;
-
         public static void Log(object message)
         {
             Write("[Log] " + message);
@@ -128,11 +125,6 @@ namespace UnityEngine
         private static void Write(string line)
         {
             Console.Out.WriteLine(line);
-            Action<string> handler = LogHandler;
-            if (handler != null)
-            {
-                handler(line);
-            }
         }
     }
 

@@ -12,7 +12,7 @@ namespace UnityEngine
     {
         private const BindingFlags FIELDS = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
 
-        internal static Object Instantiate(Object original, Transform parent, bool worldPositionStays)
+        internal static Object Instantiate(Object original, Transform parent)
         {
             if (Object.IsDead(original))
             {
@@ -24,19 +24,6 @@ namespace UnityEngine
             {
                 sourceGo = sourceComponent.gameObject;
             }
-            if (sourceGo == null)
-            {
-                Dictionary<Object, Object> none = new Dictionary<Object, Object>(ReferenceEqualityComparer.Instance);
-                Object copy = CloneObject(original, none);
-                copy.m_name = original.name + "(Clone)";
-                if (copy is ScriptableObject)
-                {
-                    Engine.CallMessage(copy, "Awake");
-                    Engine.CallMessage(copy, "OnEnable");
-                }
-                return copy;
-            }
-
             Dictionary<Object, Object> map = new Dictionary<Object, Object>(ReferenceEqualityComparer.Instance);
             List<KeyValuePair<Component, Component>> pairs = new List<KeyValuePair<Component, Component>>();
             GameObject root = CreateHierarchy(sourceGo, map, pairs);
@@ -54,18 +41,7 @@ namespace UnityEngine
             }
             else
             {
-                if (worldPositionStays)
-                {
-                    rootTransform.m_localPosition = sourceGo.transform.position;
-                    rootTransform.m_localRotation = sourceGo.transform.rotation;
-                    rootTransform.SetParentRaw(parent);
-                    rootTransform.position = sourceGo.transform.position;
-                    rootTransform.rotation = sourceGo.transform.rotation;
-                }
-                else
-                {
-                    rootTransform.SetParentRaw(parent);
-                }
+                rootTransform.SetParentRaw(parent);
             }
             Engine.RefreshActivation(root, true);
 
@@ -112,13 +88,6 @@ namespace UnityEngine
                 child.transform.SetParentRaw(t);
             }
             return go;
-        }
-
-        private static Object CloneObject(Object source, Dictionary<Object, Object> map)
-        {
-            Object copy = (Object)Activator.CreateInstance(source.GetType(), true);
-            CopyFields(source, copy, map);
-            return copy;
         }
 
         // Copies the state of source into target: engine classes copy their own fields, project classes

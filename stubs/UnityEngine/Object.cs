@@ -76,17 +76,17 @@ namespace UnityEngine
 
         public static T Instantiate<T>(T original) where T : Object
         {
-            return (T)Cloner.Instantiate(original, null, true);
+            return (T)Cloner.Instantiate(original, null);
         }
 
         public static T Instantiate<T>(T original, Transform parent) where T : Object
         {
-            return (T)Cloner.Instantiate(original, parent, false);
+            return (T)Cloner.Instantiate(original, parent);
         }
 
         public static T Instantiate<T>(T original, Transform parent, bool instantiateInWorldSpace) where T : Object
         {
-            return (T)Cloner.Instantiate(original, parent, instantiateInWorldSpace);
+            return (T)Cloner.Instantiate(original, parent);
         }
 
         public static Object FindObjectOfType(Type type)

@@ -20,7 +20,6 @@ namespace UnityEngine
         private bool m_isKinematic;
         private bool m_useGravity = true;
         private Vector3 m_velocity = Vector3.zero;
-        internal Vector3 m_angularVelocity = Vector3.zero;
         internal float m_mass = 1f;
 
         public bool isKinematic
@@ -50,13 +49,9 @@ namespace UnityEngine
             m_velocity = m_velocity + force / m_mass;
         }
 
+        // Spin is not simulated: nothing the game checks depends on it.
         public void AddTorque(Vector3 torque, ForceMode mode)
         {
-            if (m_isKinematic)
-            {
-                return;
-            }
-            m_angularVelocity = m_angularVelocity + torque / m_mass;
         }
 
         internal void Integrate(float dt)
@@ -69,14 +64,7 @@ namespace UnityEngine
             {
                 m_velocity = m_velocity + GRAVITY * dt;
             }
-            Transform t = transform;
-            t.position = t.position + m_velocity * dt;
-            float radiansPerSecond = m_angularVelocity.magnitude;
-            if (radiansPerSecond > 1E-05f)
-            {
-                float degrees = radiansPerSecond * dt * 57.29578f;
-                t.rotation = Quaternion.AngleAxis(degrees, m_angularVelocity) * t.rotation;
-            }
+            transform.position = transform.position + m_velocity * dt;
         }
     }
 

@@ -29,9 +29,6 @@ namespace UnityEngine
 
     public sealed class Texture2D : Texture
     {
-        internal int m_readPixelsCount;
-        internal int m_applyCount;
-
         public Texture2D(int width, int height)
         {
             m_width = width;
@@ -46,12 +43,10 @@ namespace UnityEngine
 
         public void ReadPixels(Rect source, int destX, int destY)
         {
-            m_readPixelsCount++;
         }
 
         public void Apply()
         {
-            m_applyCount++;
         }
     }
 
@@ -167,7 +162,6 @@ namespace UnityEngine
         private int m_pixelHeight = 1080;
         private float m_orthographicSize = 5f;
         private RenderTexture m_targetTexture;
-        internal int m_renderCount;
 
         // The first enabled camera on an active object.
         public static Camera main
@@ -207,7 +201,6 @@ namespace UnityEngine
 
         public void Render()
         {
-            m_renderCount++;
         }
     }
 

@@ -1,6 +1,5 @@
 using Core.Audio;
 using Core.Events;
-using Core.Logging;
 using Core.Utils;
 using UI;
 using UI.Popups;
@@ -96,13 +95,13 @@ namespace Game.Tests
                 Assert.Equal(0, PopupBase.NumPopupsActive());
 
                 int screens = Screens();
-                ScreenID current = MonoSingleton<MenuObserver>.Instance.GetCurrentScreen();
+                string current = world.LoggedScreen();
                 World.Find<CustomiseButton>().OnCustomisePressed();
                 Assert.Equal(screens + 1, Screens());
                 GeneralEvents.SendSystemBackPressedEvent();
                 world.RunFrames(20);
                 Assert.Equal(screens, Screens());
-                Assert.Equal(current, MonoSingleton<MenuObserver>.Instance.GetCurrentScreen());
+                Assert.Equal(current, world.LoggedScreen());
 
                 GodMessagePopup message = PopupBase.ShowPopup<GodMessagePopup>(GodMessagePopup.PREFAB_NAME);
                 message.Init("Maintenance", "Back soon");

@@ -37,7 +37,7 @@ namespace Game.Tests
                 Assert.True(PlankPlayerHandler.Instance.HasAuthPlayer());
                 Assert.NotEmpty(Sent(world, "GET /games-settings"));
                 Assert.Equal(10000, AdDownloadTime());
-                Assert.Equal(UI.ScreenID.GAMEPLAY_SCREEN, Core.Logging.MenuObserver.Instance.GetCurrentScreen());
+                Assert.Equal("GAMEPLAY_SCREEN", world.LoggedScreen());
             }
         }
 
@@ -76,7 +76,7 @@ namespace Game.Tests
                 Assert.False(PlankPlayerHandler.Instance.HasAuthPlayer());
                 Assert.False(PlankGameSettingsManager.Instance.HasSettings());
                 Assert.Equal(5000, AdDownloadTime());
-                Assert.Equal(UI.ScreenID.GAMEPLAY_SCREEN, Core.Logging.MenuObserver.Instance.GetCurrentScreen());
+                Assert.Equal("GAMEPLAY_SCREEN", world.LoggedScreen());
 
                 // the failed creation is tried again and the held settings request follows
                 world.StartServer();

@@ -14,6 +14,7 @@ namespace Game.Tests
     {
         public GameServer.Server Server;
         public readonly string Folder;
+        public readonly StringWriter Log = new StringWriter();
         private readonly int m_port;
 
         public World(bool serverUp = true)
@@ -22,6 +23,7 @@ namespace Game.Tests
             m_port = GameServer.Server.FindFreePort();
             Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", Folder);
             Environment.SetEnvironmentVariable("GAME_SERVER_URL", "http://127.0.0.1:" + m_port + "/");
+            Console.SetOut(Log);
             if (serverUp)
             {
                 StartServer();
@@ -86,6 +88,14 @@ namespace Game.Tests
                 Thread.Sleep(2);
             }
             return condition();
+        }
+
+        /// <summary>The screen the game logged last ("Screen: ...").</summary>
+        public string LoggedScreen()
+        {
+            string log = Log.ToString();
+            int start = log.LastIndexOf("Screen: ") + "Screen: ".Length;
+            return log.Substring(start, log.IndexOf(Environment.NewLine, start) - start);
         }
 
         public static T Find<T>() where T : Component

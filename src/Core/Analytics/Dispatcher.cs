@@ -60,9 +60,8 @@ namespace Core.Analytics
                     {
                         continue;
                     }
-                    object value = ToJsonValue(param.value);
-                    eventParams[param.name] = value;
-                    log.Append(" " + param.name + "=" + value);
+                    eventParams[param.name] = param.value;
+                    log.Append(" " + param.name + "=" + param.value);
                 }
             }
 
@@ -100,23 +99,6 @@ namespace Core.Analytics
                 s_localStorage.Init();
             }
             return s_localStorage;
-        }
-
-        /// <summary>
-        /// Keeps the values JSON can carry (strings, numbers, bools); anything else is sent as
-        /// its text.
-        /// </summary>
-        private static object ToJsonValue(object value)
-        {
-            if (value == null || value is string || value is bool || value is int || value is long || value is double)
-            {
-                return value;
-            }
-            if (value is float || value is decimal || value is short || value is byte || value is uint || value is ulong)
-            {
-                return System.Convert.ToDouble(value);
-            }
-            return value.ToString();
         }
     }
 }

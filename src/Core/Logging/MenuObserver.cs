@@ -5,21 +5,13 @@ using UnityEngine;
 namespace Core.Logging
 {
     /// <summary>
-    /// Keeps the screen the player is on and logs each change.
+    /// Logs each change of the screen the player is on.
     /// </summary>
     public class MenuObserver : MonoSingleton<MenuObserver>
     {
-        private ScreenID m_currentScreen;
-
         public void SetCurrentScreen(ScreenID screen)
         {
-            m_currentScreen = screen;
             Debug.Log("Screen: " + screen);
-        }
-
-        public ScreenID GetCurrentScreen()
-        {
-            return m_currentScreen;
         }
     }
 }

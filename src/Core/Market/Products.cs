@@ -8,10 +8,6 @@ namespace Core.Market
         // The clientID of the no-ads product in the server's catalogue.
         public const string NO_ADS = "no_ads";
 
-        public Products()
-        {
-        }
-
         public string GetNoAdsProduct()
         {
             return NO_ADS;

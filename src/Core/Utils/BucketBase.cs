@@ -133,7 +133,7 @@ public abstract class BucketBase
             return;
         }
         server = Normalise(server);
-        if (local == null || ToDouble(server) > ToDouble(local))
+        if (local == null || Convert.ToDouble(server, CultureInfo.InvariantCulture) > Convert.ToDouble(local, CultureInfo.InvariantCulture))
         {
             SetValue(key, subKey, server);
         }
@@ -236,18 +236,6 @@ public abstract class BucketBase
             data[key] = subs;
         }
         subs[subKey] = value;
-    }
-
-    private static double ToDouble(object value)
-    {
-        try
-        {
-            return Convert.ToDouble(value, CultureInfo.InvariantCulture);
-        }
-        catch (Exception)
-        {
-            return 0;
-        }
     }
 
     /// <summary>

@@ -239,44 +239,17 @@ namespace Core.Utils
 
         private static bool ToBool(object value, bool defaultValue)
         {
-            if (value is bool)
-            {
-                return (bool)value;
-            }
-            bool parsed;
-            if (value is string && bool.TryParse((string)value, out parsed))
-            {
-                return parsed;
-            }
-            if (value is int || value is long || value is double)
-            {
-                return Convert.ToDouble(value) != 0;
-            }
-            return defaultValue;
+            return value == null ? defaultValue : (bool)value;
         }
 
         private static int ToInt(object value, int defaultValue)
         {
-            try
-            {
-                return value == null ? defaultValue : Convert.ToInt32(value, CultureInfo.InvariantCulture);
-            }
-            catch (Exception)
-            {
-                return defaultValue;
-            }
+            return value == null ? defaultValue : Convert.ToInt32(value, CultureInfo.InvariantCulture);
         }
 
         private static long ToLong(object value, long defaultValue)
         {
-            try
-            {
-                return value == null ? defaultValue : Convert.ToInt64(value, CultureInfo.InvariantCulture);
-            }
-            catch (Exception)
-            {
-                return defaultValue;
-            }
+            return value == null ? defaultValue : Convert.ToInt64(value, CultureInfo.InvariantCulture);
         }
     }
 }

@@ -81,7 +81,7 @@ namespace Evrario.Market
                 {
                     int serverMutationAmount = inventoryObject.GetInventoryItemBalance(code);
 
-                    int clientMutationAmount = MutationHistoryManager.Instance.GetInventoryItemBalance(code);
+                    int clientMutationAmount = MutationHistoryManager.Instance.GetInventoryMutation(code);
 
                     if (serverMutationAmount > 0 || clientMutationAmount > 0)
                     {

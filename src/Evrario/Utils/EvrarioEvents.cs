@@ -19,11 +19,6 @@ namespace Evrario.Utils
         }
 
         public static event PlayerDelegate PlayerSwappedAccount;
-        public static void SendPlayerSwappedAccountEvent(Player player)
-        {
-            if (PlayerSwappedAccount != null)
-                PlayerSwappedAccount(player);
-        }
 
         public static event EventDelegate ServerRecievedCountryCode;
         public static void SendServerRecievedCountryCodeEvent()
