@@ -51,11 +51,11 @@ namespace Game.Tests
             {
                 PlankXpBar bar = World.Find<PlankXpBar>();
                 Text xpText = Get<Text>(bar, "m_XPText");
-                XPManager.Instance.GiveXP(30);
-                Assert.True(world.RunUntil(() => xpText.text == "30"));
+                XPManager.Instance.GiveXP(29);
+                Assert.True(world.RunUntil(() => xpText.text == "29"));
                 Assert.Equal("50", Get<Text>(bar, "m_xpBarText").text);
 
-                XPManager.Instance.GiveXP(40);
+                XPManager.Instance.GiveXP(41);
                 Assert.True(world.RunUntil(() => XPManager.Instance.GetLevel() == 2));
                 Assert.Null(World.Find<XPRewardScreen>());
                 Assert.True(world.RunUntil(() => World.Find<XPRewardScreen>() != null, 16));
