@@ -10,10 +10,12 @@ using UnityEngine;
 /// on release it is laid across the gap. A plank that reaches the next platform without
 /// overshooting it (PLATFORM_GAP to PLATFORM_GAP + PLATFORM_WIDTH long) takes the pawn across and
 /// scores a point; a shorter one drops the pawn into the gap, a longer one (WasTooLong) throws it
-/// past the platform. After a fall the round ends: the score is given as XP. Every
-/// CAGED_ANIMAL_INTERVAL-th platform holds a caged animal the player does not own yet.
+/// past the platform. After a fall the round ends: the score is given as XP (after a continue, the
+/// points scored since the previous end; the round counts once as a game played). Every
+/// CAGED_ANIMAL_INTERVAL-th platform holds a caged animal the player does not own yet (placed when
+/// the inventory arrives if the round began before it), every PRIZE_INTERVAL-th a prize.
 /// GameEvents.Reset starts a new round, GameEvents.Continue puts the pawn back after a fall.
-/// In the tutorial the round tells FTUE what to show and starts again after a fall.
+/// In the tutorial the round tells FTUE what to show and starts again after a fall; its end starts a new round.
 /// </summary>
 public class Gameplay : MonoSingleton<Gameplay>
 {
@@ -24,9 +26,11 @@ public class Gameplay : MonoSingleton<Gameplay>
     public const float FALL_TIME = 1f;
     public const int PLATFORMS_AHEAD = 3;
     public const int CAGED_ANIMAL_INTERVAL = 3;
+    public const int PRIZE_INTERVAL = 5;
     public const float FOLLOW_DISTANCE = 1f;
     public const int FTUE2_CROSSINGS = 2;
     public const string FOLLOWER_PREFAB = "Prefabs/FollowController";
+    public const string PRIZE_PREFAB = "Prefabs/Prize";
 
     private enum State
     {
@@ -51,6 +55,8 @@ public class Gameplay : MonoSingleton<Gameplay>
     private float m_fallTimer;
     private bool m_hasFailed;
     private bool m_wasTooLong;
+    private bool m_hasEnded;
+    private int m_scoreGiven;
     private int m_tutorialID = FTUE.FTUE_NULL_ID;
 
     protected override void Init()
@@ -58,6 +64,7 @@ public class Gameplay : MonoSingleton<Gameplay>
         InputEvents.Input += HandleInput;
         GameEvents.Reset += HandleReset;
         GameEvents.Continue += HandleContinue;
+        Core.Events.InventoryEvents.InventoryFetched += HandleInventoryFetched;
     }
 
     protected override void OnDestroy()
@@ -66,6 +73,7 @@ public class Gameplay : MonoSingleton<Gameplay>
         InputEvents.Input -= HandleInput;
         GameEvents.Reset -= HandleReset;
         GameEvents.Continue -= HandleContinue;
+        Core.Events.InventoryEvents.InventoryFetched -= HandleInventoryFetched;
     }
 
     protected override void Start()
@@ -102,7 +110,10 @@ public class Gameplay : MonoSingleton<Gameplay>
 
     public void OnContinuePressed()
     {
-        GameEvents.SendContinueEvent();
+        if (m_hasFailed)
+        {
+            GameEvents.SendContinueEvent();
+        }
     }
     #endregion
 
@@ -123,12 +134,14 @@ public class Gameplay : MonoSingleton<Gameplay>
     {
         m_tutorialID = FTUE.FTUE_NULL_ID;
         FTUE.Instance.CancelFTUE();
+        GameEvents.SendResetEvent();
         PlankScreenManager.PushScreen(ScreenID.START_SCREEN, false);
     }
 
-    private void ShowInstruction(int instruction)
+    // Tells the tutorial what to show while its loop runs, in that tutorial's own instructions.
+    private void ShowInstruction(int tutorialID, int instruction)
     {
-        if (m_tutorialID != FTUE.FTUE_NULL_ID)
+        if (m_tutorialID == tutorialID)
         {
             FTUE.Instance.UpdateTutorialState(instruction);
         }
@@ -136,7 +149,8 @@ public class Gameplay : MonoSingleton<Gameplay>
 
     private void ShowWaitingInstruction()
     {
-        ShowInstruction(m_numPlatforms == 0 ? FTUE2.HOLD_INSTRUCTION : FTUE2.HOLD2_INSTRUCTION);
+        ShowInstruction(FTUE.FTUE1_ID, FTUE1.HOLD_INSTRUCTION);
+        ShowInstruction(FTUE.FTUE2_ID, m_numPlatforms == 0 ? FTUE2.HOLD_INSTRUCTION : FTUE2.HOLD2_INSTRUCTION);
     }
     #endregion
 
@@ -149,6 +163,8 @@ public class Gameplay : MonoSingleton<Gameplay>
         MonoSingleton<ScoreManager>.Instance.ResetScore();
         m_hasFailed = false;
         m_wasTooLong = false;
+        m_hasEnded = false;
+        m_scoreGiven = 0;
         m_state = State.WAITING;
 
         for (int i = 0; i <= PLATFORMS_AHEAD; i++)
@@ -171,6 +187,23 @@ public class Gameplay : MonoSingleton<Gameplay>
         if (index > 0 && index % CAGED_ANIMAL_INTERVAL == 0)
         {
             AddCagedAnimal(platform);
+        }
+
+        if (index > 0 && index % PRIZE_INTERVAL == 0)
+        {
+            Instantiate<GameObject>(Resources.Load(PRIZE_PREFAB) as GameObject, platform, false);
+        }
+    }
+
+    // The inventory arrived after the round began: the platforms ahead that should hold a caged animal get one.
+    private void HandleInventoryFetched()
+    {
+        for (int i = m_currentPlatform + 1; i < m_platforms.Count; i++)
+        {
+            if (i % CAGED_ANIMAL_INTERVAL == 0 && m_platforms[i].GetComponentInChildren<FollowController>() == null)
+            {
+                AddCagedAnimal(m_platforms[i]);
+            }
         }
     }
 
@@ -204,7 +237,7 @@ public class Gameplay : MonoSingleton<Gameplay>
                 m_plank = new GameObject("Plank").transform;
                 m_plank.SetParent(m_world);
                 m_plank.position = m_platforms[m_currentPlatform].position + Vector3.forward * PLATFORM_WIDTH * 0.5f;
-                ShowInstruction(FTUE2.KEEP_HOLDING_INSTRUCTION);
+                ShowInstruction(FTUE.FTUE2_ID, FTUE2.KEEP_HOLDING_INSTRUCTION);
             }
         }
         else if (m_state == State.GROWING)
@@ -225,7 +258,8 @@ public class Gameplay : MonoSingleton<Gameplay>
 
             if (wasShort && m_plankLength >= PLATFORM_GAP)
             {
-                ShowInstruction(FTUE2.RELEASE_INSTRUCTION);
+                ShowInstruction(FTUE.FTUE1_ID, FTUE1.RELEASE_INSTRUCTION);
+                ShowInstruction(FTUE.FTUE2_ID, FTUE2.RELEASE_INSTRUCTION);
             }
         }
         else if (m_state == State.CROSSING)
@@ -265,7 +299,7 @@ public class Gameplay : MonoSingleton<Gameplay>
         MonoSingleton<TrailController>.Instance.StoreState();
         m_state = State.CROSSING;
         m_playerPawn.Walk();
-        ShowInstruction(FTUE2.NULL_INSTRUCTION);
+        ShowInstruction(FTUE.FTUE2_ID, FTUE2.NULL_INSTRUCTION);
     }
 
     private void Walk()
@@ -345,8 +379,10 @@ public class Gameplay : MonoSingleton<Gameplay>
             return;
         }
 
-        int score = MonoSingleton<ScoreManager>.Instance.Score;
-        MonoSingleton<ScoreManager>.Instance.EndRound();
+        int score = MonoSingleton<ScoreManager>.Instance.Score - m_scoreGiven;
+        MonoSingleton<ScoreManager>.Instance.EndRound(!m_hasEnded);
+        m_hasEnded = true;
+        m_scoreGiven += score;
 
         DoubleXPButton doubleXPButton = FindObjectOfType<DoubleXPButton>();
         if (doubleXPButton != null)

@@ -34,10 +34,13 @@ public class ScoreManager : MonoSingleton<ScoreManager>
         GameEvents.SendScoreUpdatedEvent();
     }
 
-    // The round is over: counts the game and keeps the best score.
-    public void EndRound()
+    // The round is over: counts the game (once for a round continued after a fall) and keeps the best score.
+    public void EndRound(bool countGame)
     {
-        SaveDataManager.SetInt(BucketGameplay.GAMES_PLAYED, SaveDataManager.GetInt(BucketGameplay.GAMES_PLAYED, 0) + 1);
+        if (countGame)
+        {
+            SaveDataManager.SetInt(BucketGameplay.GAMES_PLAYED, SaveDataManager.GetInt(BucketGameplay.GAMES_PLAYED, 0) + 1);
+        }
 
         if (Score > bestScore)
         {

@@ -62,12 +62,15 @@ namespace Game.Tests
             FTUE1 ftue1 = World.Find<FTUE1>();
             Assert.Equal("A", SaveDataManager.GetString("FTUE_AB", string.Empty));
             Assert.Equal("HandPress", Anim(ftue1, "m_ftueHand"));
-            Plank(world, GOOD);
+            Plank(world, GOOD, 0);
             Assert.Equal("HandIdle", Anim(ftue1, "m_ftueHand"));
+            world.RunFrames(60);
+            Assert.Equal("HandPress", Anim(ftue1, "m_ftueHand"));
             Assert.Equal("Normal", Anim(ftue1, "m_letsPlayButton"));
 
             Press(world, ftue1.OnLetsPlayPressed);
             Assert.True(SaveDataManager.GetBool("tutorial_played", false) && StartScreenShown());
+            Assert.Equal("0", TextOf(World.Find<ScoreUI>(), "m_scoreUI"));
             world.Restart();
             Assert.True(StartScreenShown());
         }
@@ -92,6 +95,7 @@ namespace Game.Tests
         public void ThreeCrossingsScoreThreeATooLongPlankFailsAndResetStartsAtZero()
         {
             using World world = Played();
+            Press(world, Gameplay.Instance.OnContinuePressed);
             Plank(world, GOOD);
             Plank(world, GOOD);
             Plank(world, GOOD);
@@ -111,8 +115,7 @@ namespace Game.Tests
         public void ReachingACagedAnimalRescuesItAndItFollows()
         {
             using World world = Played();
-            // A new round, with the inventory loaded: a caged animal waits on platform 3.
-            Press(world, Gameplay.Instance.OnRestartPressed);
+            // The first round, begun before the inventory came: a caged animal waits on platform 3.
             FollowController animal = World.Find<FollowController>();
             int events = 0;
             GameEvents.AnimalUnlocked += a => events++;
@@ -133,10 +136,11 @@ namespace Game.Tests
         public void ThePawnTouchingAPrizeCollectsIt()
         {
             using World world = Played();
-            GameObject prize = Scene.Create<Prize>("Prize", null);
-            prize.AddComponent<BoxCollider>().isTrigger = true;
-            prize.transform.position = Vector3.forward * NEXT;
-            Scene.Activate(prize);
+            for (int i = 1; i < Gameplay.PRIZE_INTERVAL; i++)
+            {
+                Plank(world, GOOD, 90);
+            }
+            Prize prize = World.Find<Prize>();
             int bonus = 0;
             GameEvents.BonusCollected += () => bonus++;
 
@@ -225,6 +229,8 @@ namespace Game.Tests
             Vector3 stored = animal.transform.position;
             Plank(world, LONG, 90);
             Assert.NotEqual(stored, animal.transform.position);
+            // Ended at 2, continued, ended at 3: 3 XP in all, one game, best 3.
+            Assert.True(Core.XP.XPManager.Instance.GetXP() == 3 && SaveDataManager.GetInt(BucketGameplay.GAMES_PLAYED, 0) == 1 && ScoreManager.Instance.bestScore == 3);
             Press(world, Gameplay.Instance.OnContinuePressed);
             Assert.Equal(stored, animal.transform.position);
             Plank(world, GOOD);
