@@ -630,7 +630,8 @@ namespace GameServer
         }
 
         /// <summary>
-        /// The receipt is taken as sent. The product (product_definition_id = its code) grants its side effects:
+        /// The receipt's payload must pass IsReceiptValid, else the purchase is refused (403). The product
+        /// (product_definition_id = its code) grants its side effects:
         /// a currency code goes to the bank, anything else to the inventory; a non-consumable bought before
         /// (a restore) grants nothing again. The answer is a Purchase hit, with the player's Bank and Inventory
         /// as helper objects.
@@ -642,6 +643,10 @@ namespace GameServer
             if (product == null)
             {
                 return Reply.Error(404, "no product " + code);
+            }
+            if (!IsReceiptValid(GetString(body, "payload", string.Empty)))
+            {
+                return Reply.Error(403, "receipt refused: the store has no such purchase");
             }
             bool boughtBefore = player.purchases.Exists((PurchaseRecord p) => p.productCode == code);
             JsonArray sideEffects = product["sideEffects"] as JsonArray;
@@ -669,6 +674,15 @@ namespace GameServer
             builder.AddHit(record.objectID, obj, "Purchase");
             builder.AddHelpers(new List<JsonObject> { Balances("Bank", player), Balances("Inventory", player) }, null);
             return builder.Build();
+        }
+
+        /// <summary>
+        /// The store's check of a receipt. The store stand-in answers every purchase unpaid, so no receipt is one
+        /// of a purchase it knows: all are refused. Only the tests take the store stand-in's own receipts.
+        /// </summary>
+        protected virtual bool IsReceiptValid(string payload)
+        {
+            return false;
         }
 
         private static void AddTo(Dictionary<string, int> balances, string code, int amount)

@@ -34,7 +34,7 @@ namespace Game.Tests
         {
             if (Server == null)
             {
-                Server = new GameServer.Server();
+                Server = new PaidServer();
             }
             Server.Start(m_port);
         }
@@ -143,6 +143,15 @@ namespace Game.Tests
                         field.SetValue(null, Activator.CreateInstance(ft));
                     }
                 }
+            }
+        }
+
+        /// <summary>The server stand-in taking the store stand-in's receipts, made only where a test sets the store to paid.</summary>
+        private class PaidServer : GameServer.Server
+        {
+            protected override bool IsReceiptValid(string payload)
+            {
+                return payload.StartsWith("fake-payload-");
             }
         }
 
