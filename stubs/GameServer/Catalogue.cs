@@ -88,6 +88,44 @@ namespace GameServer
             return null;
         }
 
+        /// <summary>
+        /// Whether only app-store products grant the item: every item of its category is granted by products
+        /// that require a store receipt and by nothing else the catalogue names. The game's own prizes are not in
+        /// the catalogue; a category holding an item sold for coins, a starting item or one no product grants
+        /// is one the game hands out itself.
+        /// </summary>
+        public bool IsSoldOnlyInStore(string itemCode)
+        {
+            JsonObject item = inventoryItems.Find((JsonObject i) => Server.GetString(i, "code") == itemCode);
+            string category = Server.GetString(item, "categoryID");
+            return category != null && inventoryItems.TrueForAll((JsonObject i) => Server.GetString(i, "categoryID") != category || IsGrantedOnlyByStore(Server.GetString(i, "code")));
+        }
+
+        private bool IsGrantedOnlyByStore(string itemCode)
+        {
+            bool granted = false;
+            foreach (JsonObject product in products)
+            {
+                JsonArray sideEffects = product["sideEffects"] as JsonArray;
+                if (sideEffects == null)
+                {
+                    continue;
+                }
+                foreach (JsonNode sideEffect in sideEffects)
+                {
+                    if (Server.GetString(sideEffect as JsonObject, "relatedCode") == itemCode)
+                    {
+                        if (Server.GetString(product, "requiresStoreReceipt") != "true")
+                        {
+                            return false;
+                        }
+                        granted = true;
+                    }
+                }
+            }
+            return granted && !startingInventory.ContainsKey(itemCode);
+        }
+
         public bool IsCurrency(string code)
         {
             foreach (JsonObject currency in currencies)

@@ -596,10 +596,14 @@ namespace GameServer
         /// <summary>
         /// Applies each queued mutation (object_type "bank": parameters.currency_code, else parameters.item_code;
         /// by parameters.amount) and answers the asked returned_object_types ("bank", "base_inventory" or
-        /// "inventory") as Bank / Inventory hits.
+        /// "inventory") as Bank / Inventory hits. A mutation that would take a balance below zero, or that changes
+        /// an item only the app store sells, is refused: left out, and named on the request's printed line. The
+        /// answer stays a success with the server's balances, as the client drops every mutation it sent on a
+        /// success and keeps them all (still counted in its balances) on an error.
         /// </summary>
         private Reply PartialOnlineData(JsonObject body, PlayerRecord player)
         {
+            List<string> refused = new List<string>();
             JsonArray queue = body["queue"] as JsonArray;
             if (queue != null)
             {
@@ -610,13 +614,12 @@ namespace GameServer
                     {
                         continue;
                     }
-                    if (GetString((JsonObject)node, "object_type") == "bank")
+                    bool bank = GetString((JsonObject)node, "object_type") == "bank";
+                    string code = GetString(parameters, bank ? "currency_code" : "item_code");
+                    int amount = (int)GetLong(parameters, "amount");
+                    if ((!bank && m_catalogue.IsSoldOnlyInStore(code)) || !AddTo(bank ? player.bank : player.inventory, code, amount))
                     {
-                        AddTo(player.bank, GetString(parameters, "currency_code"), (int)GetLong(parameters, "amount"));
-                    }
-                    else
-                    {
-                        AddTo(player.inventory, GetString(parameters, "item_code"), (int)GetLong(parameters, "amount"));
+                        refused.Add(code + " " + amount);
                     }
                 }
             }
@@ -626,7 +629,9 @@ namespace GameServer
                 JsonObject balances = Balances(type == "bank" ? "Bank" : "Inventory", player);
                 builder.AddHit(GetString(balances, "objectID"), balances, null);
             }
-            return builder.Build();
+            Reply reply = builder.Build();
+            reply.note = refused.Count == 0 ? null : "refused " + string.Join(", ", refused);
+            return reply;
         }
 
         /// <summary>
@@ -685,14 +690,20 @@ namespace GameServer
             return false;
         }
 
-        private static void AddTo(Dictionary<string, int> balances, string code, int amount)
+        /// <summary>False (nothing added) when the change would take the balance below zero.</summary>
+        private static bool AddTo(Dictionary<string, int> balances, string code, int amount)
         {
             if (!string.IsNullOrEmpty(code))
             {
                 int current;
                 balances.TryGetValue(code, out current);
+                if (current + amount < 0)
+                {
+                    return false;
+                }
                 balances[code] = current + amount;
             }
+            return true;
         }
 
         #endregion

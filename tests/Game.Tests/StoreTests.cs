@@ -169,9 +169,31 @@ namespace Game.Tests
                 world.StartServer();
                 world.Restart();
                 Assert.True(world.RunUntil(() => MutationHistoryManager.Instance.GetBankMutation("coin") == 0 && MutationHistoryManager.Instance.GetInventoryMutation("char_fox") == 0));
-                Assert.Equal(-30, world.Server.GetPlayer(PlayerServer.GetStoredPlayerId()).bank["coin"]);
-                Assert.Equal(0, BankManager.Instance.GetCurrencyBalance("coin"));
+                // The -80 would take the bank below zero: the server refuses it, the device drops it with the rest.
+                Assert.Equal(50, world.Server.GetPlayer(PlayerServer.GetStoredPlayerId()).bank["coin"]);
+                Assert.Equal(50, BankManager.Instance.GetCurrencyBalance("coin"));
                 Assert.True(Owns("item_fox"));
+            }
+        }
+
+        [Fact]
+        public void ForgedNoAdsRestoreAndItemAreRefused()
+        {
+            using (World world = new World(false))
+            {
+                world.Server = new GameServer.Server();
+                world.StartServer();
+                ProductManager.RestoreProductsData forged = new ProductManager.RestoreProductsData();
+                forged.products.Add(new ProductManager.ProductData { productDefID = "remove_ads", receipt = "{}", restore = true });
+                PlayerPrefs.SetString("products_restore", JsonUtility.ToJson(forged));
+                Assert.True(ShopReady(world.Start()));
+                MutationHistoryManager.Instance.DoInventoryTransaction("no_ads_item", 1);
+                // A character the store sells may still be won in play.
+                MutationHistoryManager.Instance.DoInventoryTransaction("char_panda", 1);
+                Assert.True(world.RunUntil(() => MutationHistoryManager.Instance.GetInventoryMutation("char_panda") == 0));
+                Assert.False(ProductManager.Instance.HasPurchasedNoAds());
+                Assert.Equal(1, world.Server.GetPlayer(PlayerServer.GetStoredPlayerId()).inventory["char_panda"]);
+                Assert.Contains(world.Server.GetRequests(), r => r.path == "/economy/app-store-purchase" && r.status == 403);
             }
         }
 
