@@ -597,12 +597,14 @@ namespace GameServer
         /// Applies each queued mutation (object_type "bank": parameters.currency_code, else parameters.item_code;
         /// by parameters.amount) and answers the asked returned_object_types ("bank", "base_inventory" or
         /// "inventory") as Bank / Inventory hits. A mutation that would take a balance below zero, or that changes
-        /// an item only the app store sells, is refused: left out, and named on the request's printed line. The
-        /// answer stays a success with the server's balances, as the client drops every mutation it sent on a
-        /// success and keeps them all (still counted in its balances) on an error.
+        /// an item only the app store sells, is refused: left out, answered as an error under "errors" (its
+        /// mutation_index and a message) and named on the request's printed line. The answer stays a success with the
+        /// server's balances, as the client drops every mutation it sent on a success and keeps them all (still
+        /// counted in its balances) on a failure.
         /// </summary>
         private Reply PartialOnlineData(JsonObject body, PlayerRecord player)
         {
+            ResponseBuilder builder = new ResponseBuilder();
             List<string> refused = new List<string>();
             JsonArray queue = body["queue"] as JsonArray;
             if (queue != null)
@@ -617,13 +619,17 @@ namespace GameServer
                     bool bank = GetString((JsonObject)node, "object_type") == "bank";
                     string code = GetString(parameters, bank ? "currency_code" : "item_code");
                     int amount = (int)GetLong(parameters, "amount");
-                    if ((!bank && m_catalogue.IsSoldOnlyInStore(code)) || !AddTo(bank ? player.bank : player.inventory, code, amount))
+                    bool storeOnly = !bank && m_catalogue.IsSoldOnlyInStore(code);
+                    if (storeOnly || !AddTo(bank ? player.bank : player.inventory, code, amount))
                     {
                         refused.Add(code + " " + amount);
+                        JsonObject error = new JsonObject();
+                        error["mutation_index"] = GetLong((JsonObject)node, "mutation_index");
+                        error["message"] = storeOnly ? "sold only in the app store" : "balance below zero";
+                        builder.errors.Add(error);
                     }
                 }
             }
-            ResponseBuilder builder = new ResponseBuilder();
             foreach (string type in GetStringList(body, "returned_object_types"))
             {
                 JsonObject balances = Balances(type == "bank" ? "Bank" : "Inventory", player);
@@ -797,12 +803,14 @@ namespace GameServer
         }
     }
 
-    /// <summary>Builds { "hits", "order", "helpers" }; each object is copied and given its "type" (null keeps the object's own).</summary>
+    /// <summary>Builds { "hits", "order", "helpers" } (and "errors" when there are); each object is copied and given its "type" (null keeps the object's own).</summary>
     public class ResponseBuilder
     {
         private JsonObject m_hits = new JsonObject();
         private JsonArray m_order = new JsonArray();
         private JsonObject m_helpers = new JsonObject();
+        // Left out of the answer while empty.
+        public JsonArray errors = new JsonArray();
 
         public void AddHit(string id, JsonObject obj, string type)
         {
@@ -840,6 +848,10 @@ namespace GameServer
             root["hits"] = m_hits;
             root["order"] = m_order;
             root["helpers"] = m_helpers;
+            if (errors.Count > 0)
+            {
+                root["errors"] = errors;
+            }
             return Reply.Json(200, root);
         }
     }
