@@ -10,12 +10,6 @@ namespace GameServer
         public string name;
         public string country;
         public string locale;
-        public string facebookID;
-        public string facebookAuthCode;
-        public string facebookBusinessToken;
-        public string pushNotificationToken;
-        // the whole payload of the last users/facebook-authenticate
-        public JsonObject facebookAuthentication;
         public Dictionary<string, string> clientABGroups = new Dictionary<string, string>();
         public JsonObject acquisition;
         // stored_data per bucket (player-game-multi-storage/<bucket>)
@@ -33,7 +27,6 @@ namespace GameServer
             PlayerRecord copy = (PlayerRecord)MemberwiseClone();
             copy.clientABGroups = new Dictionary<string, string>(clientABGroups);
             copy.acquisition = acquisition == null ? null : (JsonObject)acquisition.DeepClone();
-            copy.facebookAuthentication = facebookAuthentication == null ? null : (JsonObject)facebookAuthentication.DeepClone();
             copy.storage = new Dictionary<string, JsonObject>();
             foreach (KeyValuePair<string, JsonObject> pair in storage)
             {
@@ -60,10 +53,6 @@ namespace GameServer
     {
         public string objectID;
         public string productCode;
-        public string payload;
-        public bool restore;
-        public string localisedPrice;
-        public string currencyCode;
     }
 
     public class RequestRecord

@@ -163,16 +163,6 @@ namespace GameServer
             }
         }
 
-        public int AnalyticsEventCount
-        {
-            get
-            {
-                lock (m_lock)
-                {
-                    return m_analyticsEvents.Count;
-                }
-            }
-        }
 
         public List<JsonNode> GetAnalyticsEvents()
         {
@@ -367,10 +357,6 @@ namespace GameServer
         {
             player.country = GetString(body, "country", player.country);
             player.name = GetString(body, "name", player.name);
-            player.facebookID = GetString(body, "facebook_id", player.facebookID);
-            player.facebookAuthCode = GetString(body, "facebook_auth_code", player.facebookAuthCode);
-            player.facebookBusinessToken = GetString(body, "facebook_business_token", player.facebookBusinessToken);
-            player.pushNotificationToken = GetString(body, "push_notification_token", player.pushNotificationToken);
             if (body["acquisition"] is JsonObject)
             {
                 player.acquisition = (JsonObject)body["acquisition"].DeepClone();
@@ -378,7 +364,7 @@ namespace GameServer
             return OneHit(PlayerJson(player), null);
         }
 
-        /// <summary>The Facebook sign-in (its whole payload kept) is joined to the player auth_player_id names.</summary>
+        /// <summary>The Facebook sign-in is joined to the player auth_player_id names.</summary>
         private Reply FacebookAuthenticate(JsonObject body)
         {
             string authPlayerId = GetString(body, "auth_player_id");
@@ -386,10 +372,7 @@ namespace GameServer
             {
                 return Reply.Error(400, "auth_player_id is missing");
             }
-            PlayerRecord player = GetOrAdoptPlayer(authPlayerId);
-            player.facebookID = GetString(body, "facebook_id", player.facebookID);
-            player.facebookAuthentication = (JsonObject)body.DeepClone();
-            return OneHit(PlayerJson(player), null);
+            return OneHit(PlayerJson(GetOrAdoptPlayer(authPlayerId)), null);
         }
 
         private static JsonObject PlayerJson(PlayerRecord player)
@@ -673,10 +656,6 @@ namespace GameServer
             PurchaseRecord record = new PurchaseRecord();
             record.objectID = "purchase_" + m_nextObjectIndex++;
             record.productCode = code;
-            record.payload = GetString(body, "payload");
-            record.restore = IsTrue(body["restore"]);
-            record.localisedPrice = GetString(body, "localised_price");
-            record.currencyCode = GetString(body, "currency_code");
             player.purchases.Add(record);
 
             JsonObject obj = new JsonObject();

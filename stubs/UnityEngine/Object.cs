@@ -161,11 +161,6 @@ namespace UnityEngine
         {
             return m_gameObject.GetComponentInChildren<T>();
         }
-
-        public T[] GetComponentsInChildren<T>()
-        {
-            return m_gameObject.GetComponentsInChildren<T>();
-        }
     }
 
     public class Behaviour : Component
@@ -364,32 +359,6 @@ namespace UnityEngine
                 }
             }
             return default(T);
-        }
-
-        public T[] GetComponentsInChildren<T>()
-        {
-            List<T> result = new List<T>();
-            CollectInChildren(result);
-            return result.ToArray();
-        }
-
-        private void CollectInChildren<T>(List<T> result)
-        {
-            if (!m_activeSelf)
-            {
-                return;
-            }
-            for (int i = 0; i < m_components.Count; i++)
-            {
-                if (m_components[i] is T && !m_components[i].m_destroyed)
-                {
-                    result.Add((T)(object)m_components[i]);
-                }
-            }
-            for (int i = 0; i < m_transform.m_children.Count; i++)
-            {
-                m_transform.m_children[i].m_gameObject.CollectInChildren(result);
-            }
         }
     }
 }

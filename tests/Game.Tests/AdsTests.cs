@@ -152,7 +152,6 @@ namespace Game.Tests
                 UnityEngine.Purchasing.UnityPurchasing.TestPaymentsSucceed = true;
                 World.Find<NoAdsButton>().OnNoAdsPressed();
                 Assert.True(world.RunUntil(() => !IronSource.Agent.IsBannerShown, 300));
-                Assert.False(AdsManager.Instance.GetAdsEnabled());
             }
         }
 

@@ -51,7 +51,7 @@ namespace Game.Tests
                 Assert.True(read.name == "Kim" && read.country == "NZ");
                 Assert.DoesNotContain("facebook_id", world.Server.GetRequests().First(r => r.method == "PUT" && r.path == "/users/" + id).body);
                 PlayerRecord player = world.Server.GetPlayer(id);
-                Assert.True((string)player.acquisition["campaign"] == "spring" && (string)player.facebookAuthentication["facebook_auth_code"] == "auth");
+                Assert.True((string)player.acquisition["campaign"] == "spring" && world.Server.GetRequests().Exists(r => r.path == "/users/facebook-authenticate" && r.status == 200 && r.body.Contains("\"facebook_auth_code\":\"auth\"")));
             }
         }
 

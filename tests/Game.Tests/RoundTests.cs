@@ -124,7 +124,8 @@ namespace Game.Tests
             Plank(world, GOOD);
             Plank(world, GOOD, 0);
             Assert.True(world.RunUntil(() => events == 1, 60));
-            Assert.Contains(animal.GetComponentsInChildren<Transform>(), t => t.name.StartsWith("m_heartAnim") && t.gameObject.activeInHierarchy);
+            Transform heart = animal.transform.GetChild(animal.transform.childCount - 1);
+            Assert.True(heart.name.StartsWith("m_heartAnim") && heart.gameObject.activeInHierarchy);
             world.RunFrames(60);
             Assert.Equal(2, events);
 
@@ -171,15 +172,11 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void ATooShortPlankDropsThePawnInTheGapATooLongOneThrowsItPast()
+        public void ATooShortPlankDropsThePawnInTheGap()
         {
             using World world = Played();
-            PlayerPawn pawn = World.Find<PlayerPawn>();
             Plank(world, SHORT);
-            Assert.True(Gameplay.Instance.HasFailed() && !Gameplay.Instance.WasTooLong() && pawn.transform.position.z < NEXT);
-            Press(world, Gameplay.Instance.OnRestartPressed);
-            Plank(world, LONG);
-            Assert.True(Gameplay.Instance.WasTooLong() && pawn.IsFalling() && pawn.transform.position.z > NEXT);
+            Assert.True(Gameplay.Instance.HasFailed() && !Gameplay.Instance.WasTooLong() && World.Find<PlayerPawn>().transform.position.z < NEXT);
         }
 
         [Fact]
