@@ -359,6 +359,7 @@ namespace UnityEngine
     [Serializable]
     public class AnimationCurve
     {
+        [SerializeField]
         private Keyframe[] m_keys;
 
         public AnimationCurve()

@@ -222,6 +222,7 @@ namespace Game.Tests
             Assert.True(animal.transform.position.Equals(pawn.transform.position) && !model.activeSelf);
             Plank(world, GOOD);
             Assert.True(model.activeSelf && animal.transform.position.z > 2 * NEXT);
+            Assert.Equal(Vector3.one, animal.transform.localScale);
 
             Vector3 stored = animal.transform.position;
             Plank(world, LONG, 90);
