@@ -60,8 +60,11 @@ public class AnalyticLocalStorage {
                 var json = File.ReadAllText(savePath);
                 var data = JSON.JsonDecode(json) as ArrayList;
 
-                KangaRequests.KangaAnalytics.AnalyticsOptions opts = new KangaRequests.KangaAnalytics.AnalyticsOptions(new ArrayList(data), false);
-                KangaRequests.KangaAnalytics.Send(opts, null, null);
+                // A page that is not a JSON array (e.g. cut short by an interrupted write) is dropped unsent.
+                if (data != null) {
+                    KangaRequests.KangaAnalytics.AnalyticsOptions opts = new KangaRequests.KangaAnalytics.AnalyticsOptions(new ArrayList(data), false);
+                    KangaRequests.KangaAnalytics.Send(opts, null, null);
+                }
                 File.Delete(savePath);
             }
         }

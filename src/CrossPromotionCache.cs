@@ -121,7 +121,7 @@ public class CrossPromotionCache
             return;
         }
 
-        string[]    urlArray    = url.Split( '.' );
+        string[]    urlArray    = url.Substring( url.LastIndexOf( '/' ) + 1 ).Split( '.' );
         string      format      = urlArray[urlArray.Length - 1];
 
         CPCacheData data;

@@ -47,7 +47,10 @@ public class FTUEABGameSettings : MonoSingleton<FTUEABGameSettings>
                 }
             }
 
-            m_currentGroup = m_groups[0];
+            if (m_currentGroup == null)
+            {
+                m_currentGroup = m_groups[0];
+            }
             SaveData();
         }
         else

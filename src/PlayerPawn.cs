@@ -271,6 +271,10 @@ public class PlayerPawn : BaseBehaviour, IFollowTarget
                 listToUse.Add(soundsToPlay[i]);
             }
         }
+        if (listToUse.Count == 0)
+        {
+            return;
+        }
         
         int randIndex = UnityEngine.Random.Range(0, listToUse.Count);
         AudioClipReference audioReference = listToUse[randIndex];
@@ -346,6 +350,7 @@ public class PlayerPawn : BaseBehaviour, IFollowTarget
         }
 
         heart.SetActive(false);
+        Destroy(heart);
     }
 
     public void Jump()

@@ -85,7 +85,7 @@ public class Theme : ScriptableObject
 
     public void ApplyInstant()
     {
-        ApplyAll(0);
+        ApplyAll(1);
     }
 
     private void OnValidate()

@@ -196,13 +196,13 @@ public class XPBar : UI.Screen
 
         m_numPerFrame = tempXPSettings.xpBarValueToGivePerFrame;
 
-        float timeForOneFrame = tempDifference * m_numPerFrame * Time.fixedDeltaTime;
+        float timeForOneFrame = tempDifference / m_numPerFrame * Time.fixedDeltaTime;
 
         m_maxTime = tempXPSettings.xpBarMaxWaitTime;
 
         if (timeForOneFrame > m_maxTime)
         {
-            m_numPerFrame = (timeForOneFrame / m_maxTime);
+            m_numPerFrame = (m_numPerFrame * timeForOneFrame / m_maxTime);
         }
 
         m_floatTempBarValue = m_barValue;

@@ -154,6 +154,7 @@ public class XPRewardScreen : UI.Screen
     }
 
     void ConfigPopUp(bool shouldEquipBeFree) {
+        m_shouldEquipBeFree = shouldEquipBeFree;
         m_cupImage.sprite = m_itemInfo.displayImage;
         m_cupName.text = TextManager.Get(m_itemInfo.localisationKey);
         ItemRarity itemRarity = MonoSingleton<InventoryItemManager>.Instance.GetInventoryItemRarietyWithClientID(m_itemInfo.clientID);
@@ -350,7 +351,6 @@ public class XPRewardScreen : UI.Screen
             hasPurchasedNoAds = MonoSingleton<ProductManager>.Instance.HasPurchasedNoAds();
 
             bool hasInternet = Application.internetReachability != NetworkReachability.NotReachable;
-            SendRewardAnalytics (m_itemInfo.clientID, m_didEquip, m_wasEquipLaterShown);
 
             if (m_watchVideoToEquip && m_wasEquipLaterShown && !hasPurchasedNoAds && hasInternet) {
                 if (MonoSingleton<AdsManager>.Instance.CanShowUserRequestedAd(REWARD_SCREEN_EQUIP_REWARD_AD) && !m_shouldEquipBeFree) {
@@ -370,6 +370,7 @@ public class XPRewardScreen : UI.Screen
                 EquipItem();
                 break;
             case AdsManager.VideoResult.Skipped:
+                m_isUnlockAnimPlaying = false;
                 break;
             default:
                 EquipItem();

@@ -68,6 +68,12 @@ namespace Quests
             // each replayed event back onto m_queuedEvents while it is being read.
             m_activated = true;
 
+            for (int i = 0; i < m_queuedTriggers.Count; ++i)
+            {
+                SendQuestTriggerEvent(m_queuedTriggers[i]);
+            }
+            m_queuedTriggers.Clear();
+
             for (int i = 0; i < m_queuedEvents.Count; ++i)
             {
                 SendQuestObjectiveEvent(m_queuedEvents[i]);

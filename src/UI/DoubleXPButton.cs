@@ -35,7 +35,6 @@ namespace UI
             AudioManager.Instance.PlayOneShot(AUDIO_DOUBLE_XP);
             SendDoubleXPPressedAnalytics();
 
-            AudioManager.Instance.PlayOneShot(AUDIO_DOUBLE_XP);
             AdsManager.Instance.ShowUserRequestedAd(
                 (result) =>
                 {

@@ -101,10 +101,13 @@ namespace Game.Tests
                 world.RunFrames(30);
                 string page = Path.Combine(world.Folder, "cached_analytics_0");
                 Assert.True(File.Exists(page) && CosmeticsPressedEvents(world) == 1);
+                File.WriteAllText(page, string.Empty);
+                World.Find<CustomiseButton>().OnCustomisePressed();
+                world.RunFrames(30);
                 Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
                 world.Restart();
                 Assert.True(world.RunUntil(() => CosmeticsPressedEvents(world) == 2));
-                Assert.False(File.Exists(page));
+                Assert.False(File.Exists(page) || File.Exists(page.Replace("_0", "_1")));
             }
         }
 
@@ -133,10 +136,12 @@ namespace Game.Tests
             Quest saved = new Quest("saved", "run", "rescue");
             saved.Start();
             early.AddQuest(saved);
+            early.AddQuest(new Quest("held", "run", "level"));
+            early.SendQuestTriggerEvent("run");
             early.SendQuestObjectiveEvent("rescue");
-            Assert.True(early.IsQuestActive("saved"));
+            Assert.True(early.IsQuestActive("saved") && !early.IsQuestActive("held"));
             early.Initialize();
-            Assert.True(early.IsQuestCompleted("saved"));
+            Assert.True(early.IsQuestCompleted("saved") && early.IsQuestActive("held"));
         }
 
         [Fact]

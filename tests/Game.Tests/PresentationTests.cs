@@ -69,6 +69,9 @@ namespace Game.Tests
                 world.RunFrames(30);
                 Assert.Equal(Color.black, material.GetColor("_Color"));
                 Assert.Equal(Color.black, heard);
+                Theme white = MakeTheme(material, new Color(1f, 1f, 1f), null);
+                white.ApplyInstant();
+                Assert.Equal(new Color(1f, 1f, 1f), material.GetColor("_Color"));
             }
         }
 

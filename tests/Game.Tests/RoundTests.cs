@@ -96,6 +96,9 @@ namespace Game.Tests
         {
             using World world = Played();
             Press(world, Gameplay.Instance.OnContinuePressed);
+            // a character with no turning sounds still turns
+            PlayerModelAccessor accessor = (PlayerModelAccessor)InventoryItemThemeManager.Instance.GetCurrentlyEquippeditemFromCatagory(PlayerPawn.INVENTORY_CATEGORY);
+            accessor.turningSounds = accessor.nonVocalTurningSounds = new Core.Audio.AudioClipReference[0];
             Plank(world, GOOD);
             Plank(world, GOOD);
             Plank(world, GOOD);

@@ -95,6 +95,11 @@ namespace Game.Tests
                 WaitForCloudLoad(world, 3);
                 Assert.Single(Requests(world, "PUT", "/player-game_storage"));
                 Assert.False(SaveDataManager.GetBool("LECACY_DATA_CLEARED"));
+
+                bool loaded = false;
+                Evrario.GameSettingsManager.Instance.GetGameSettings().saveDataManagerSettings.sendDataToServer = false;
+                EvrarioSaveDataManager.Instance.LoadFromServer(() => loaded = true);
+                Assert.True(loaded);
             }
         }
 

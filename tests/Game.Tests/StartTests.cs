@@ -38,6 +38,17 @@ namespace Game.Tests
                 Assert.NotEmpty(Sent(world, "GET /games-settings"));
                 Assert.Equal(10000, AdDownloadTime());
                 Assert.Equal("GAMEPLAY_SCREEN", world.LoggedScreen());
+
+                // each new player draws a group by weight
+                HashSet<string> groups = new HashSet<string>();
+                for (int i = 0; i < 20; i++)
+                {
+                    UnityEngine.Object.Destroy(FTUEABGameSettings.Instance.gameObject);
+                    world.RunFrames(1);
+                    Core.Utils.SaveDataManager.SetString("FTUE_AB", string.Empty);
+                    groups.Add(FTUEABGameSettings.Instance.GetCurrentGroupID());
+                }
+                Assert.Equal(3, groups.Count);
             }
         }
 

@@ -54,6 +54,12 @@ namespace Game.Tests
                 Assert.Equal(new[] { Result.SUCCESS, Result.CANNOT_AFFORD }, results);
                 Assert.Equal(50, BankManager.Instance.GetCurrencyBalance("coin"));
                 Assert.False(Owns("item_robot"));
+
+                // one purchase with two side effects is counted once
+                EvrarioObjects.Product fox = ProductManager.Instance.GetProduct("item_fox");
+                EvrarioObjects.Product pack = new EvrarioObjects.Product { code = "pack", costs = fox.costs, sideEffects = new[] { fox.sideEffects[0], fox.sideEffects[0] } };
+                InventoryItemManager.Instance.PurchaseInventoryItemsFromProduct(pack);
+                Assert.Single(world.Log.ToString().Split('\n'), line => line.Contains("evrario_purchase_spend product_code=pack"));
             }
         }
 

@@ -108,20 +108,29 @@ namespace Game.Tests
                 GameSettingsManager.Instance.GetGameSettings().xpSystemSettings.watchVideoToEquip = true;
                 SaveDataManager.SetLong("number_of_prize_unlocks", 2);
 
-                InventoryItem item = Take(world, s => s.OnEquipPressed());
-                Assert.Equal(1, videos);
+                IronSource.Agent.RewardedOrder = IronSourceRewardedOrder.ClosedWithoutReward;
+                InventoryItem item = Take(world, s =>
+                {
+                    s.OnEquipPressed();
+                    world.RunFrames(90);
+                    s.OnClosePressed();
+                });
+                Assert.DoesNotContain(item.clientID, ModelName());
+                IronSource.Agent.RewardedOrder = IronSourceRewardedOrder.RewardedThenClosed;
+                item = Take(world, s => s.OnEquipPressed());
+                Assert.Equal(2, videos);
                 Assert.StartsWith(item.clientID, ModelName());
 
                 item = Take(world, s => s.OnClosePressed());
                 Assert.Equal(1, InventoryItemManager.Instance.GetPlayerInventoryQuantityOfInventoryItem(item));
                 Assert.DoesNotContain(item.clientID, ModelName());
-                Assert.Equal(4, SaveDataManager.GetLong("number_of_prize_unlocks", 0));
+                Assert.Equal(5, SaveDataManager.GetLong("number_of_prize_unlocks", 0));
 
                 UnityEngine.Purchasing.UnityPurchasing.TestPaymentsSucceed = true;
                 World.Find<NoAdsButton>().OnNoAdsPressed();
                 Assert.True(world.RunUntil(() => ProductManager.Instance.HasPurchasedNoAds()));
                 Assert.StartsWith(Take(world, s => s.OnEquipPressed()).clientID, ModelName());
-                Assert.Equal(1, videos);
+                Assert.Equal(2, videos);
             }
         }
 

@@ -48,6 +48,7 @@ namespace Core.Ads
 		private bool m_bannerLoadingOrShowing = false;
 		private bool m_bannerLoaded = false;
 		private IEnumerator m_skippedWaitCoroutine = null;
+		private IEnumerator m_waitLoadBannerCoroutine = null;
 
 		//------------------------------------------
 		// Public variables
@@ -231,6 +232,10 @@ namespace Core.Ads
 		{
 			if (m_interstitialCallback != null)
 			{
+				if (onFinish != null)
+				{
+					onFinish();
+				}
 				return false;
 			}
 
@@ -474,8 +479,12 @@ namespace Core.Ads
 		private void FailedLoadBanner()
 		{
 			m_bannerLoadingOrShowing = false;
-			StopCoroutine(WaitLoadBanner());
-			StartCoroutine(WaitLoadBanner());
+			if (m_waitLoadBannerCoroutine != null)
+			{
+				StopCoroutine(m_waitLoadBannerCoroutine);
+			}
+			m_waitLoadBannerCoroutine = WaitLoadBanner();
+			StartCoroutine(m_waitLoadBannerCoroutine);
 		}
 
 
@@ -609,7 +618,7 @@ namespace Core.Ads
 			//reset the back in case there was a failed load event
 			m_adReloadTime = AD_RELOAD_WAIT_TIME;
 
-			if (!m_bannerAdsEnabled)
+			if (!m_bannerAdsEnabled || !m_adsEnabled)
 			{
 				m_adsProvider.destroyBanner();
 				m_bannerLoaded = false;

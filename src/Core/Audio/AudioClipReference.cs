@@ -15,6 +15,7 @@ namespace Core.Audio
         public AudioClipReference(string s, int i)
         {
             this.name = s;
+            this.id = i;
             isMain = true;
         }
     }

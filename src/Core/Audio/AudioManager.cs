@@ -283,7 +283,7 @@ namespace Core.Audio
                 return;
             }
 
-            AudioSource.PlayClipAtPoint(clip.audioClip, Vector3.zero);
+            AudioSource.PlayClipAtPoint(clip.audioClip, position);
         }
 
         public AudioChannel GetChannel(int channel = 0)

@@ -251,9 +251,9 @@ namespace Evrario.Market
                     if (sideEffect != null)
                     {
                         MutationHistoryManager.Instance.DoInventoryTransaction(sideEffect.relatedCode, sideEffect.quantity);
-                        SendPurchaseAnalyticEvent(product);
                     }
                 }
+                SendPurchaseAnalyticEvent(product);
             }
         }
 

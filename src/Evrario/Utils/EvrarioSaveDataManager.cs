@@ -51,6 +51,10 @@ namespace Evrario.Utils
                         SuccessLegacyCallback(response);
                     });
             }
+            else if (finishLoadCallback != null)
+            {
+                finishLoadCallback();
+            }
         }
 
         private void SuccessLegacyCallback(ResponseObjectHandler objHandler)
