@@ -35,12 +35,12 @@ public class FTUE : MonoSingleton<FTUE>
 		}
 	}
 
-    public bool GetActive(int ftueNum = 2)
+    public bool GetActive(int ftueNum = FTUEBOTH_ID)
     {
         bool retVal;
-        if (ftueNum == 2)
+        if (ftueNum == FTUEBOTH_ID)
         {
-            retVal = (FTUEIsActive(0) || FTUEIsActive(1));
+            retVal = (FTUEIsActive(FTUE1_ID) || FTUEIsActive(FTUE2_ID));
         }
         else
         {
@@ -52,7 +52,7 @@ public class FTUE : MonoSingleton<FTUE>
 
     bool FTUEIsActive(int ftueNum)
     {
-        if (ftueNum == 0)
+        if (ftueNum == FTUE1_ID)
         {
             return m_ftue1.gameObject.activeInHierarchy;
         }
@@ -95,7 +95,7 @@ public class FTUE : MonoSingleton<FTUE>
 	public void TransitionOrEndTutorial()
 	{
 		int ftueID = MonoSingleton<FTUEABGameSettings>.Instance.GetChosenFTUEID();
-		if(ftueID == 2)
+		if(ftueID == FTUEBOTH_ID)
 		{
 			EnableTutorial(FTUE2_ID);
 		}

@@ -118,7 +118,7 @@ public class FTUE1 : MonoSingleton<FTUE1>
 
     public void OnLetsPlayPressed()
     {
-        MonoSingleton<AudioManager>.Instance.PlayOneShot(AudioClips.BUTTON_POSITIVE, 2, 1f);
+        MonoSingleton<AudioManager>.Instance.PlayOneShot(AudioClips.BUTTON_POSITIVE, AudioManager.CHANNEL_SFX, 1f);
 		m_playHasBeenPressed = true;
         m_letsPlayButton.gameObject.SetActive(false);
         m_ftueHand.gameObject.SetActive(false);

@@ -385,7 +385,7 @@ namespace Core.Ads
 			}
 			m_adStarted = false;
 			Core.Audio.AudioManager.Instance.SetAudioEnable(m_wasAudioEnabled, false, false);
-			Core.Audio.AudioManager.Instance.UnpauseChannel(1, 0.0f);
+			Core.Audio.AudioManager.Instance.UnpauseChannel(Core.Audio.AudioManager.CHANNEL_MUSIC, 0.0f);
 		}
 
 		public void UnlockScreen()

@@ -247,7 +247,7 @@ namespace Core.Audio
             }
         }
 
-        public void PlayOneShot(AudioClipReference clip, int channel = 0, float volume = 1)
+        public void PlayOneShot(AudioClipReference clip, int channel = CHANNEL_MASTER, float volume = 1)
         {
             if (channel >= 0 && channel < m_channels.Count)
             {
@@ -286,7 +286,7 @@ namespace Core.Audio
             AudioSource.PlayClipAtPoint(clip.audioClip, position);
         }
 
-        public AudioChannel GetChannel(int channel = 0)
+        public AudioChannel GetChannel(int channel = CHANNEL_MASTER)
         {
             return m_channels[channel];
         }
