@@ -196,13 +196,13 @@ public class XPBar : UI.Screen
 
         m_numPerFrame = tempXPSettings.xpBarValueToGivePerFrame;
 
-        float timeForOneFrame = tempDifference / m_numPerFrame * Time.fixedDeltaTime;
+        float fillTime = tempDifference / m_numPerFrame * Time.fixedDeltaTime;
 
         m_maxTime = tempXPSettings.xpBarMaxWaitTime;
 
-        if (timeForOneFrame > m_maxTime)
+        if (fillTime > m_maxTime)
         {
-            m_numPerFrame = (m_numPerFrame * timeForOneFrame / m_maxTime);
+            m_numPerFrame = (m_numPerFrame * fillTime / m_maxTime);
         }
 
         m_floatTempBarValue = m_barValue;
@@ -212,7 +212,7 @@ public class XPBar : UI.Screen
             if (!m_rewardBalls.isPlaying)
             {
                 ParticleSystem.MainModule rewardBallParticlesMain = m_rewardBalls.main;
-                rewardBallParticlesMain.duration = timeForOneFrame;
+                rewardBallParticlesMain.duration = fillTime;
 
                 m_rewardBalls.Play();
 
@@ -392,15 +392,15 @@ public class XPBar : UI.Screen
 
     private void HandleXPBarAnimInterrupt()
     {
-        float animSpeed = m_target / m_barMax;
-        m_barAnim.Play(ANIM_XPBAR0TO100PERCENT, 0, animSpeed);
+        float normalisedXP = m_target / m_barMax;
+        m_barAnim.Play(ANIM_XPBAR0TO100PERCENT, 0, normalisedXP);
         SetText(m_target);
     }
 
     private void HandleUpdateXP()
     {
-        float animSpeed = m_barValue / m_barMax;
-        m_barAnim.Play(ANIM_XPBAR0TO100PERCENT, 0, animSpeed);
+        float normalisedXP = m_barValue / m_barMax;
+        m_barAnim.Play(ANIM_XPBAR0TO100PERCENT, 0, normalisedXP);
         SetText(m_barValue);
     }
 

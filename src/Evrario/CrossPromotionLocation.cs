@@ -192,11 +192,11 @@ namespace Evrario {
       return false;
     }
 
-    public bool s_hasCounterIncreased;
-    public bool s_canShowCrossPromotionBootsBetween;
+    public bool m_hasCounterIncreased;
+    public bool m_canShowCrossPromotionBootsBetween;
 
 	public bool CanShow_BootsBetween() {
-      if (!s_hasCounterIncreased) {
+      if (!m_hasCounterIncreased) {
         bool crossPromotionBootsThresholdReached = false;
 
         string locationName = Name;
@@ -215,16 +215,16 @@ namespace Evrario {
         }
 
         if (crossPromotionBootsThresholdReached) {
-          s_canShowCrossPromotionBootsBetween = true;
+          m_canShowCrossPromotionBootsBetween = true;
           counter = 0;
         } else {
           counter++;
         }
         SaveDataManager.SetInt("interstitial_boot_counter", locationName, counter);
-		s_hasCounterIncreased = true;
+		m_hasCounterIncreased = true;
 
       }
-      return s_canShowCrossPromotionBootsBetween;
+      return m_canShowCrossPromotionBootsBetween;
     }
 
     public void IncreaseAdsBetweenCounter() {
@@ -260,13 +260,13 @@ namespace Evrario {
       return show;
     }
 
-    public int s_adsThisSession;
+    public int m_adsThisSession;
     private void IncreaseAdsThisSession() {
-      s_adsThisSession++;
+      m_adsThisSession++;
     }
 
     private int GetAdsThisSession() {
-      return s_adsThisSession;
+      return m_adsThisSession;
     }
 
     #endregion

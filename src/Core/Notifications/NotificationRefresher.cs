@@ -4,7 +4,7 @@ using UnityEngine;
 namespace Core.Notifications
 {
     /// <summary>
-    /// Local notifications. There is no notification service here, so a notification is logged.
+    /// Local notifications; each one is logged.
     /// </summary>
     public class NotificationRefresher : MonoSingleton<NotificationRefresher>
     {

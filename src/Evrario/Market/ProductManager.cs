@@ -217,7 +217,7 @@ namespace Evrario.Market
 
             if (m_evrarioProducts != null)
             {
-                item = m_evrarioProducts.Find(delegate(Product item1) { return item1.code == productCode; });
+                item = m_evrarioProducts.Find(delegate(Product candidate) { return candidate.code == productCode; });
             }
             return item;
         }
