@@ -90,8 +90,7 @@ public class FTUEABGameSettings : MonoSingleton<FTUEABGameSettings>
 	
 	public string GetCurrentGroupID()
 	{
-		string ret = m_currentGroup.m_name;
-		return ret;
+		return m_currentGroup.m_name;
 	}
 	
 	public int GetChosenFTUEID()

@@ -18,7 +18,6 @@ public class PlankPlayerHandler : PlayerHandler
         Dictionary<string, string> abTestData = new Dictionary<string, string>();
         abTestData.Add("FTUE_ABTEST_ID",MonoSingleton<FTUEABGameSettings>.Instance.GetCurrentGroupID());
 
-        Hashtable hashtable = new Hashtable(abTestData);
-        m_playerServer.CreatePlayer(hashtable);
+        m_playerServer.CreatePlayer(new Hashtable(abTestData));
     }
 }

@@ -87,10 +87,10 @@ public class SpecialOfferPopup : PopupBase
         MonoSingleton<AudioManager>.Instance.PlayOneShot("AUDIO_SFX_CONFIRM");
 
         //check for network reachability first
-        bool isConnectionAvailable = Application.internetReachability != NetworkReachability.NotReachable ? true : false;
+        bool isConnectionAvailable = Application.internetReachability != NetworkReachability.NotReachable;
         if (!isConnectionAvailable)
         {
-            var noConnectionPopup = ShowPopup<PopupNoConnection>(PopupNoConnection.PREFAB_NAME);
+            ShowPopup<PopupNoConnection>(PopupNoConnection.PREFAB_NAME);
             return;
         }
 

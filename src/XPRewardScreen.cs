@@ -186,8 +186,7 @@ public class XPRewardScreen : UI.Screen
         switch (result) {
             case AdsManager.VideoResult.Finished:
                 m_oldClientIDOfReward = m_item.clientID;
-                string oldClientID = m_item.clientID;
-                m_item = MonoSingleton<XPManager>.Instance.CalculateItemToUnlock(oldClientID, true);
+                m_item = MonoSingleton<XPManager>.Instance.CalculateItemToUnlock(m_oldClientIDOfReward, true);
                 m_itemInfo = MonoSingleton<InventoryItemThemeManager>.Instance.GetItemInformation(m_item);
                 ConfigPopUp(true);
 

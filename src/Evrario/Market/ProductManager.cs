@@ -233,7 +233,7 @@ namespace Evrario.Market
 
             if (m_storeVerifiedProducts != null)
             {
-                item = m_storeVerifiedProducts.Find(delegate (Product item1) { return item1.code == productCode; });
+                item = m_storeVerifiedProducts.Find(delegate (Product candidate) { return candidate.code == productCode; });
             }
             return item;
         }
@@ -283,8 +283,7 @@ namespace Evrario.Market
 
         public Product GetProduct(string productID)
         {
-            Product p = GetEvrarioProduct(productID);
-            return p;
+            return GetEvrarioProduct(productID);
         }
 
         // The caller can pass null for finishedCallback if the result is not needed
