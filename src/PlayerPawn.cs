@@ -203,7 +203,7 @@ public class PlayerPawn : BaseBehaviour, IFollowTarget
 	public void RotateToFacePlatform(Transform target, bool jump = false)
     {
         m_isPlayerPawnReady = false;
-        AudioManager.Instance.Stop(5);
+        AudioManager.Instance.Stop(PlayerModel.FOOTSTEPS_CHANNEL);
         StartCoroutine(JumpAfterDelay(target, jump));
     }
 
@@ -302,7 +302,7 @@ public class PlayerPawn : BaseBehaviour, IFollowTarget
         bool gotHit = Physics.Raycast(pos, transform.TransformDirection(Vector3.down), out hitInfo, m_characterSize.y * LENGTH_OF_GROUND_RAYCAST);
         if(!gotHit)
         {
-            AudioManager.Instance.Stop(5);
+            AudioManager.Instance.Stop(PlayerModel.FOOTSTEPS_CHANNEL);
         }
         return gotHit;
     }
@@ -321,7 +321,7 @@ public class PlayerPawn : BaseBehaviour, IFollowTarget
 
     public void Falling()
     {
-        AudioManager.Instance.Stop(5);
+        AudioManager.Instance.Stop(PlayerModel.FOOTSTEPS_CHANNEL);
 
         m_rigidBody.isKinematic = false;
         m_isWalking = false;
