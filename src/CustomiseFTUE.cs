@@ -8,7 +8,7 @@ public class CustomiseFTUE : MonoBehaviour
     [SerializeField]
     public Transform m_hand;
 
-    public void Init(GameObject buttonObject, GameObject m_ftueObject) 
+    public void Init(GameObject buttonObject, GameObject ftueObject) 
     {
         // Copy button over to FTUE Object
         RectTransform buttonRect = buttonObject.GetComponent<RectTransform>();
@@ -18,7 +18,7 @@ public class CustomiseFTUE : MonoBehaviour
         Vector2 buttonSize = buttonRect.rect.size;
         ftueButtonRect.sizeDelta = buttonSize;
         CustomiseButton ftueCustomizeButton = ftueButton.GetComponent<CustomiseButton>();
-        ftueCustomizeButton.SetFTUEObject(m_ftueObject);
+        ftueCustomizeButton.SetFTUEObject(ftueObject);
         m_hand.position = buttonRect.position;
     }
 }

@@ -85,9 +85,9 @@ namespace UI
         {
             GameObject prefab = Resources.Load("Prefabs/Widgets/" + prefabName) as GameObject;
 
-            GameObject prefabGameBoardGO = (GameObject)Instantiate(prefab, transform, false);
+            GameObject widgetObject = Instantiate(prefab, transform, false);
 
-            return prefabGameBoardGO.GetComponent<T>();
+            return widgetObject.GetComponent<T>();
 
         }
 

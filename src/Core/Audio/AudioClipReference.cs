@@ -12,10 +12,10 @@ namespace Core.Audio
         public int id = -1;
 
         public AudioClipReference() { }
-        public AudioClipReference(string s, int i)
+        public AudioClipReference(string name, int id)
         {
-            this.name = s;
-            this.id = i;
+            this.name = name;
+            this.id = id;
             isMain = true;
         }
     }
