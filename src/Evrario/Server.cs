@@ -180,8 +180,7 @@ namespace Evrario
                 }
                 if (cached != null)
                 {
-                    ResponseObjectHandler cachedAnswer = cached;
-                    m_mainThread.Enqueue(() => Deliver(pending, cacheCallback, cachedAnswer, false));
+                    m_mainThread.Enqueue(() => Deliver(pending, cacheCallback, cached, false));
                 }
             }
 
@@ -369,13 +368,12 @@ namespace Evrario
             }
             error["status"] = status;
 
-            Hashtable errorTable = error;
             m_mainThread.Enqueue(() =>
             {
                 m_live.Remove(pending);
                 if (!pending.cancelled && pending.errorCallback != null)
                 {
-                    pending.errorCallback(errorTable);
+                    pending.errorCallback(error);
                 }
             });
         }

@@ -41,8 +41,7 @@ namespace UI
                     switch (result)
                     {
                         case AdsManager.VideoResult.Finished:
-                            int xPTogive = m_xpToGive;
-                            XPManager.Instance.GiveXP(xPTogive);
+                            XPManager.Instance.GiveXP(m_xpToGive);
                             if (m_videoCallback != null)
                             {
                                 m_videoCallback();

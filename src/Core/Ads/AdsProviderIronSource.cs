@@ -302,9 +302,7 @@ namespace Core.Ads
 
 		void RewardedVideoAdRewardedEvent(IronSourcePlacement placement)
 		{
-			// The reward amount is cast to int before AdPlacement is built, so listeners always
-			// see a whole number.
-			AdPlacement adPlacement = new AdPlacement(placement.getPlacementName(), placement.getRewardName(), (int)placement.getRewardAmount());
+			AdPlacement adPlacement = new AdPlacement(placement.getPlacementName(), placement.getRewardName(), placement.getRewardAmount());
 			onRewardedVideoAdRewarded(adPlacement);
 		}
 
@@ -324,7 +322,7 @@ namespace Core.Ads
 		{
 			// Builds the same AdPlacement as the reward handler, so click listeners also see the
 			// placement name and reward details.
-			AdPlacement adPlacement = new AdPlacement(placement.getPlacementName(), placement.getRewardName(), (int)placement.getRewardAmount());
+			AdPlacement adPlacement = new AdPlacement(placement.getPlacementName(), placement.getRewardName(), placement.getRewardAmount());
 			onRewardedVideoAdClicked(adPlacement);
 		}
 		#endregion rewarded video
